@@ -1,0 +1,19 @@
+using VALVINOR.Data;
+
+namespace VALVINOR.BAL.NOSetting
+{
+    /// <summary>
+    /// Settings rows are keyed by Name in Sys_NoConfig.
+    /// </summary>
+    public class NoConfig : VALVINOR.BAL.HandlerOneBAL
+    {
+        protected override TableHandler CreateTableHandler()
+        {
+            TableHandler helper = new TableHandler("Sys_NoConfig", "Name", DBHelper.Default);
+            // IsAuto is switched off so that Name is supplied by the caller rather than generated.
+            helper.IsAuto = false;
+            return helper;
+        }
+        
+    }
+}

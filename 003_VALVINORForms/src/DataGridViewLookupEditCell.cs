@@ -1,0 +1,109 @@
+using System;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+
+namespace VALVINOR.Forms
+{
+    //EditCell是一个TextBoxCell  
+    public class DataGridViewLookupEditCell : DataGridViewTextBoxCell
+    {
+        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+        {
+            //调用基类  
+            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            //添加数据  
+            DataGridViewLookupEditControl c = DataGridView.EditingControl as DataGridViewLookupEditControl;
+            // The cast throws if the cell sits in a column of another type; every setting below is
+            // copied from the column so the editor matches the column's configuration.
+            DataGridViewLookupEditColumn fc =(DataGridViewLookupEditColumn)OwningColumn;
+            c.DropDownWidth = fc.DropDownWidth;
+            c.DropDownHeight = fc.DropDownHeight;
+            c.DropdownDisplayFields = fc.DropdownDisplayFields;
+            c.DropdownDisplayCaptions = fc.DropdownDisplayCaptions;
+            c.DropdownColumnWidths = fc.DropdownColumnWidths;
+            c.ValueMember = fc.ValueMember;
+            c.DisplayMembers = fc.DisplayMembers;
+            c.Separator = fc.Separator;
+            c.FilterColumns = fc.FilterColumns;
+            // DataSource is copied after the member and filter settings, so the control has those
+            // settings when it receives its data source.
+            c.DataSource = fc.DataSource;
+            c.SelectForm = fc.SelectForm;
+            // The initial value is applied last, so the display-text lookup it triggers sees every
+            // setting above.
+            c.EditValue=initialFormattedValue;
+        }
+        //定义编辑用的控件  
+        [System.ComponentModel.Browsable(false)]
+        public override Type EditType
+        {
+            get
+            {
+                return typeof(DataGridViewLookupEditControl);
+            }
+        }
+        //定义显示值的类型  
+        public override Type FormattedValueType
+        {
+            get
+            {
+                return typeof(string);
+            }
+        }
+        //定义实际值的类型  
+        public override Type ValueType
+        {
+            get
+            {
+                return typeof(object);
+            }
+        }
+
+        private DataGridViewLookupEditControl EditingLookupEditControl
+        {
+            get { return DataGridView.EditingControl as DataGridViewLookupEditControl; }
+        }
+        //返回格式化后的值  
+        protected override object GetFormattedValue(object value, 
+            int rowIndex, ref DataGridViewCellStyle cellStyle, 
+            System.ComponentModel.TypeConverter valueTypeConverter, 
+            System.ComponentModel.TypeConverter formattedValueTypeConverter, 
+            DataGridViewDataErrorContexts context)
+        {
+            // A throwaway control configured like the editing one is built on every paint, so the
+            // shown text is derived the same way as while editing; each call can hit the data
+            // source.
+            DataGridViewLookupEditControl c = new DataGridViewLookupEditControl();
+            DataGridViewLookupEditColumn fc = (DataGridViewLookupEditColumn)OwningColumn;
+            c.DropDownWidth = fc.DropDownWidth;
+            c.DropDownHeight = fc.DropDownHeight;
+            c.DropdownDisplayFields = fc.DropdownDisplayFields;
+            c.DropdownDisplayCaptions = fc.DropdownDisplayCaptions;
+            c.DropdownColumnWidths = fc.DropdownColumnWidths;
+            c.ValueMember = fc.ValueMember;
+            c.DisplayMembers = fc.DisplayMembers;
+            c.Separator = fc.Separator;
+            c.FilterColumns = fc.FilterColumns;
+            c.DataSource = fc.DataSource;
+            c.SelectForm = fc.SelectForm;
+
+            string s = c.GetDisplayText(value);
+            return s;
+        }
+        //设置实际值  
+        public override object ParseFormattedValue(object formattedValue, 
+            DataGridViewCellStyle cellStyle, 
+            System.ComponentModel.TypeConverter formattedValueTypeConverter, 
+            System.ComponentModel.TypeConverter valueTypeConverter)
+        {
+            // A null formatted value clears the cell; otherwise the typed text is ignored and the
+            // editor's chosen value is stored.
+            if (formattedValue == null)
+                return null;
+
+            DataGridViewLookupEditControl c =this.EditingLookupEditControl;
+
+            return c.EditValue;            
+        }
+    }
+}
