@@ -9,7 +9,7 @@ using VALVINOR.Common;
 
 namespace VALVINOR.BAL
 {
-  public class HandlerOneAction: HandlerOneBAL, IDoAction
+  public abstract class HandlerOneAction: HandlerOneBAL, IDoAction
   {
     
     /// <summary>

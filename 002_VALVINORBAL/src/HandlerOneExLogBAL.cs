@@ -71,6 +71,10 @@ namespace VALVINOR.BAL
       row["AuditDate"] = date;
       base.Modify(row, tran);
     }
+    public virtual void Audit(object rec, object auditID, string auditName, DateTime date)
+    {
+      Audit(rec, auditID, date);
+    }
     /// <summary>
     /// 审核
     /// </summary>

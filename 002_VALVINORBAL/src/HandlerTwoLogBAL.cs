@@ -24,10 +24,10 @@ namespace VALVINOR.BAL
             foreach (DataRow r in table.Rows)
             {
                 this.ItemHandler.DeleteRow(r, tran);
-                this.ActionLogWriter.WriteLog(this.ItemHandler,  r, ActionType.Delete , tran);
+                ActionLogWriter.WriteLog(this.ItemHandler,  r, ActionType.Delete , tran);
             }
             this.Handler.DeleteRow(row, tran);
-            this.ActionLogWriter.WriteLog(Handler, row, ActionType.Delete, tran); 
+            ActionLogWriter.WriteLog(Handler, row, ActionType.Delete, tran); 
         }
 
         public override void Insert(object rec, DbTransaction tran)
@@ -36,12 +36,12 @@ namespace VALVINOR.BAL
             DataRow row = GetDataRow(rec);
             if (row == null) return;
             Handler.InsertRow(row, tran);
-            this.ActionLogWriter.WriteLog(Handler, row, ActionType.Insert, tran);
+            ActionLogWriter.WriteLog(Handler, row, ActionType.Insert, tran);
             foreach (DataRow r in ItemTable.Rows)
             {
                 if (r.RowState == DataRowState.Deleted) continue;
                 this.ItemHandler.InsertRow(r, tran);
-                this.ActionLogWriter.WriteLog(ItemHandler ,  r, ActionType.Insert, tran);
+                ActionLogWriter.WriteLog(ItemHandler ,  r, ActionType.Insert, tran);
             }
         }
 
@@ -52,13 +52,13 @@ namespace VALVINOR.BAL
             if (row == null) return;
             DataTable oldTable = GetItemTable(row[Handler.KeyFiledName], tran);
             Handler.ModifyRow(row, tran);
-            this.ActionLogWriter.WriteLog(Handler, row, ActionType.Update, tran);
+            ActionLogWriter.WriteLog(Handler, row, ActionType.Update, tran);
             foreach (DataRow r in oldTable.Rows)
             {
                 if (ItemTable.Select(ItemHandler.KeyFiledName + " = " + Util.FormatParamVal(r[ItemHandler.KeyFiledName])).Length == 0)
                 {
                     this.ItemHandler.DeleteRow(r, tran);
-                    this.ActionLogWriter.WriteLog(ItemHandler,  r, ActionType.Delete, tran);
+                    ActionLogWriter.WriteLog(ItemHandler,  r, ActionType.Delete, tran);
                 }
             }
             foreach (DataRow r in ItemTable.Rows)
@@ -67,12 +67,12 @@ namespace VALVINOR.BAL
                 if (oldTable.Select(ItemHandler.KeyFiledName + " = " + Util.FormatParamVal(r[ItemHandler.KeyFiledName])).Length == 0)
                 {
                     this.ItemHandler.InsertRow(r, tran);
-                    this.ActionLogWriter.WriteLog(ItemHandler,  r, ActionType.Insert, tran);
+                    ActionLogWriter.WriteLog(ItemHandler,  r, ActionType.Insert, tran);
                 }
                 else
                 {
                     this .ItemHandler.ModifyRow(r, tran);
-                    this.ActionLogWriter.WriteLog(ItemHandler , r, ActionType.Update, tran);
+                    ActionLogWriter.WriteLog(ItemHandler , r, ActionType.Update, tran);
                 }
             }
         }

@@ -119,20 +119,6 @@ namespace VALVINOR.BAL
         DataTable GetSumTable(string where);
     }
 
-    /// <summary>
-    /// 执行动作的类型
-    /// </summary>
-    public enum ActionType : int
-    {
-        /// <summary>
-        /// The values count up from 0 (Insert=0, Update=1, Delete=2), so reordering them changes
-        /// any stored or compared integers.
-        /// </summary>
-        Insert,
-        Update,
-        Delete
-    }
-
     public interface IDoAction
     {
         /// <summary>
