@@ -76,3 +76,32 @@ public class GoodsEntity : BaseEntity
     public string Name { get; set; }
     public decimal Price { get; set; }
 }
+
+public class Bill : HandlerTwoAction
+{
+    protected override TableHandler CreateTableHandler() { return new TableHandler("T_Bill", "ID", DBHelper.Default); }
+    protected override TableHandler CreateItemHandler() { return new TableHandler("T_BillItem", "ID", DBHelper.Default); }
+    protected override string GetItemRefField() { return "BillID"; }
+}
+
+public class LogBill : HandlerTwoExLogBAL
+{
+    protected override TableHandler CreateTableHandler() { return new TableHandler("T_Bill", "ID", DBHelper.Default); }
+    protected override TableHandler CreateItemHandler() { return new TableHandler("T_BillItem", "ID", DBHelper.Default); }
+    protected override string GetItemRefField() { return "BillID"; }
+}
+
+public class BillLog : BaseBillLog
+{
+    public override string TableName { get { return "T_Bill"; } }
+    public override string Key { get { return "BillNo"; } }
+    public override Dictionary<string, string> LocalColumnName
+    {
+        get { return new Dictionary<string, string> { { "BillNo", "单号" }, { "Memo", "备注" } }; }
+    }
+}
+
+public class GoodsAction : HandlerOneAction
+{
+    protected override TableHandler CreateTableHandler() { return TestDb.Goods(); }
+}
