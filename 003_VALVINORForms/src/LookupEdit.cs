@@ -766,7 +766,7 @@ namespace VALVINOR.Forms
                     bindingSource.MoveNext();
                     PopupForm.Activate();
                 }
-                else if (e.KeyCode == Keys.Cancel)
+                else if (e.KeyCode == Keys.Escape)
                     CancelPopup();
                 else
                     e.Handled = false;
