@@ -24,7 +24,7 @@ public  class PageControlHelper
     private List<int> listIndex = new List<int>();
     private Control lastBtn = null;
     public Control btnNext = null; // 下一页按钮
-    public PageControlHelper(Panel parent, Size btnSize, System.Collections.IEnumerable values)
+    public PageControlHelper(Panel parent, Size btnSize, System.Collections.IEnumerable values = null)
     {
         this.Parent = parent;
         this.BtnSize = btnSize;
