@@ -32,8 +32,9 @@ public static class Terminal
     /// <summary>Restarts the server on its port with the seed, and empties the terminal's settings.</summary>
     public static void Reset()
     {
-        if (server != null && !server.HasExited)
-            server.Kill();
+        Stop(null, null);
+        AppDomain.CurrentDomain.DomainUnload -= Stop;
+        AppDomain.CurrentDomain.DomainUnload += Stop;
         server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Folder, "WuliaoServer.exe") + "\" " + Port + " \"" + Path.Combine(Folder, "seed.json") + "\"") { UseShellExecute = false });
         for (int i = 0; !Answers(); i++)
         {
@@ -44,6 +45,12 @@ public static class Terminal
         Config.SetConfig("webSite", WebSite);
         Messages.Clear();
         File.Delete(Path.Combine(Application.StartupPath, "weight.txt"));
+    }
+
+    private static void Stop(object sender, EventArgs e)
+    {
+        if (server != null && !server.HasExited)
+            server.Kill();
     }
 
     private static bool Answers()
