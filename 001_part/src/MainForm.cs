@@ -48,11 +48,7 @@ namespace 电子秤
                 Config.SetConfig("Token", account.CreateToken(userId, "dzc"));
                 lblUser.Text = string.Format("用户：{0}  {1}", user["name"], user["enterprise_name"]);
 
-                cmbAccountBook.Items.Clear();
-                foreach (JToken book in account.GetAccountBook())
-                    cmbAccountBook.Items.Add(new Choice(book));
-                if (cmbAccountBook.Items.Count > 0)
-                    cmbAccountBook.SelectedIndex = 0;
+                Fill(cmbAccountBook, account.GetAccountBook());
             }
             catch (Exception ex)
             {
@@ -67,11 +63,7 @@ namespace 电子秤
             Config.SetConfig("Account", book.Name);
             try
             {
-                cmbShop.Items.Clear();
-                foreach (JToken shop in new bal.Account().GetAllShopes())
-                    cmbShop.Items.Add(new Choice(shop));
-                if (cmbShop.Items.Count > 0)
-                    cmbShop.SelectedIndex = 0;
+                Fill(cmbShop, new bal.Account().GetAllShopes());
             }
             catch (Exception ex)
             {
@@ -85,6 +77,18 @@ namespace 电子秤
             Config.SetConfig("house_id", shop.Id);
             Config.SetConfig("house_name", shop.Name);
             btnDelivery.Enabled = true;
+        }
+
+        /// <summary>
+        /// 填充下拉框并选中第一项
+        /// </summary>
+        private static void Fill(ComboBox combo, JArray values)
+        {
+            combo.Items.Clear();
+            foreach (JToken value in values)
+                combo.Items.Add(new Choice(value));
+            if (combo.Items.Count > 0)
+                combo.SelectedIndex = 0;
         }
 
         private void btnDelivery_Click(object sender, EventArgs e)
