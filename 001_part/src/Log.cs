@@ -11,14 +11,8 @@ namespace 电子秤
     {
         public static void Write(string message)
         {
-            try
-            {
-                File.AppendAllText(Path.Combine(Application.StartupPath, "log.txt"),
-                    string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, message, Environment.NewLine), System.Text.Encoding.UTF8);
-            }
-            catch (IOException)
-            {
-            }
+            File.AppendAllText(Path.Combine(Application.StartupPath, "log.txt"),
+                string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, message, Environment.NewLine), System.Text.Encoding.UTF8);
         }
     }
 }
