@@ -22,8 +22,6 @@ namespace VALVINOR.Common
                 return "'" + ((DateTime)val).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
             if (val is bool)
                 return (bool)val ? "1" : "0";
-            if (val is Enum)
-                return Convert.ToInt64(val).ToString(CultureInfo.InvariantCulture);
             if (val is IConvertible && !(val is string) && !(val is char))
                 return Convert.ToString(val, CultureInfo.InvariantCulture);
             return "'" + Convert.ToString(val, CultureInfo.InvariantCulture).Replace("'", "''") + "'";
