@@ -1,6 +1,6 @@
 // Stand-in for the NorvoNex serial scale and its SDK (a device this machine lacks), compiled into
-// the program. The weight on the scale, in kilograms, is read from the text file weight.txt beside
-// the exe, so that a person or a test can put a weight on the scale.
+// the program. While it is connected, the weight on the scale, in kilograms, is read from the text
+// file weight.txt beside the exe, so that a person or a test can put a weight on the scale.
 using System;
 using System.Globalization;
 using System.IO;
@@ -25,9 +25,11 @@ namespace 电子秤.Utils
             connectedPort = null;
         }
 
-        /// <summary>The weight on the scale in kilograms; 0 when nothing is on it.</summary>
+        /// <summary>The weight on the scale in kilograms; 0 when nothing is on it or the scale is not connected.</summary>
         public static decimal EB_GetWeight()
         {
+            if (connectedPort == null)
+                return 0;
             string path = Path.Combine(Application.StartupPath, "weight.txt");
             if (!File.Exists(path))
                 return 0;

@@ -26,6 +26,10 @@ namespace 电子秤
             new ButtonImageHelper(btnDelivery, Properties.Resources.空闲) { BorderColor = Color.SteelBlue };
             new ButtonImageHelper(btnSetting, Properties.Resources.空闲) { BorderColor = Color.SteelBlue };
             txtAccount.Text = string.Format("{0}", Config.GetConfig("UserPhone"));
+            // 上次开启的电子秤端口在启动时重新连接, 连接不上就记为关闭
+            if (string.Format("{0}", Config.GetConfig("portState")) == "开启"
+                && !NorvoNexScales.EB_Connect(string.Format("{0}", Config.GetConfig("strPort")), Convert.ToInt32(Config.GetConfig("strBaudrate"))))
+                Config.SetConfig("portState", "关闭");
         }
 
         private void btnLogin_Click(object sender, EventArgs e)

@@ -165,7 +165,7 @@ namespace WuliaoServer
                 string no = Require(r, "no");
                 if (users.Any(u => (string)u["account"] == no))
                     throw new ApiError("1", "账号已存在");
-                JObject user = new JObject { { "id", Guid.NewGuid().ToString("N") }, { "account", no }, { "name", r["name"] }, { "phone", no }, { "pwd", r["pwd"] }, { "enterprise_id", "" }, { "enterprise_name", "" } };
+                JObject user = new JObject { { "id", Guid.NewGuid().ToString("N") }, { "account", no }, { "name", r["name"] }, { "phone", no }, { "pwd", LoginPassword((string)r["pwd"]) }, { "enterprise_id", "" }, { "enterprise_name", "" } };
                 users.Add(user);
                 return user["id"];
             }
@@ -175,6 +175,13 @@ namespace WuliaoServer
             JObject val = (JObject)found.DeepClone();
             val.Remove("pwd");
             return val;
+        }
+
+        /// <summary>A registered password as Account.Login sends it: Account.MD5 of it with Login's salt strings as they stand.</summary>
+        private static string LoginPassword(string pwd)
+        {
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(Encoding.Default.GetBytes("PASSWORD_SALT_PREFIX" + pwd + "PASSWORD_SALT_SUFFIX"))).Replace("-", "");
         }
 
         private JToken CreateToken(JObject r)

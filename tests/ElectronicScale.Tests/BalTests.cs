@@ -30,6 +30,7 @@ public class BalTests : IDisposable
     {
         Account account = new Account();
         account.Register("13900000000", "李四", "secret");
+        Assert.Equal("李四", (string)account.Login("13900000000", "secret")["val"]["name"]);
         Assert.Equal("账号已存在", Assert.Throws<ApplicationException>(() => account.Register("13900000000", "李四", "secret")).Message);
         Assert.Equal("账号或密码错误", Assert.Throws<ApplicationException>(() => account.Login("13800000000", "654321")).Message);
         Assert.Equal("U1", (string)account.Login("13800000000", "123456")["val"]["id"]);

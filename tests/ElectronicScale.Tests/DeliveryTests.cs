@@ -125,10 +125,12 @@ public class DeliveryTests : IDisposable
         using (DeliveryListForm form = Open())
         {
             Click(Terminal.Tile(form, "panelBill", "PS0001"));
+            NorvoNexScales.EB_Connect("COM2", 9600);
             Terminal.PutOnScale(1.5m);
             Terminal.When<WeighingForm>(f => Terminal.Get<Button>(f, "btnOK").PerformClick());
             Click(Terminal.Tile(form, "panelItem", "猪肉"));
             Assert.Equal(3m, (decimal)Line("D1", "D1-1")["amount"]);
+            Assert.Equal(36m, (decimal)Line("D1", "D1-1")["money"]);
             Assert.Equal("已过称", (string)Line("D1", "D1-1")["memo"]);
 
             Terminal.PutOnScale(2.25m);

@@ -46,6 +46,24 @@ public class SignInTests
     }
 
     [Fact]
+    public void TheSavedScalePortConnectsAtStartOrIsClosed()
+    {
+        Config.SetConfig("portState", "开启");
+        Config.SetConfig("strPort", "COM3");
+        Config.SetConfig("strBaudrate", 9600);
+        Terminal.PutOnScale(1.5m);
+        new MainForm().Dispose();
+        Assert.Equal(1.5m, 电子秤.Utils.NorvoNexScales.EB_GetWeight());
+        Assert.Equal("开启", Config.GetConfig("portState").ToString());
+
+        电子秤.Utils.NorvoNexScales.EB_Disconnect();
+        Assert.Equal(0m, 电子秤.Utils.NorvoNexScales.EB_GetWeight());
+        Config.SetConfig("strPort", "");
+        new MainForm().Dispose();
+        Assert.Equal("关闭", Config.GetConfig("portState").ToString());
+    }
+
+    [Fact]
     public void ScalePortConnectsAndDisconnects()
     {
         using (settingForm form = new settingForm())

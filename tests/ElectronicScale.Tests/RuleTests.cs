@@ -37,7 +37,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void AFullPageGivesItsLastSlotToTheNextButton()
+    public void AFullPageGivesItsLastSlotToTheNextButtonAndTheNextPageStartsAfterIt()
     {
         Panel panel = new Panel { Size = new Size(300, 100) };
         PageControlHelper helper = new PageControlHelper(panel, new Size(58, 40));
@@ -50,7 +50,7 @@ public class RuleTests
 
         Terminal.Call(helper.btnNext, "OnClick", EventArgs.Empty);
         page = panel.Controls[0].Controls.Cast<Control>().ToArray();
-        Assert.Equal(new[] { "9", "10", "11" }, page.Where(c => c.GetType() == typeof(Label)).Select(c => c.Text).Skip(1));
+        Assert.Equal(new[] { "9", "10", "11" }, page.Where(c => c.GetType() == typeof(Label)).Select(c => c.Text));
         Assert.Equal(new Point(5, 5), page.Single(c => c.GetType() != typeof(Label)).Location);
         Assert.Null(helper.btnNext);
     }

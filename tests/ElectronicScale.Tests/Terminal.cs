@@ -45,6 +45,7 @@ public static class Terminal
         Config.SetConfig("webSite", WebSite);
         Messages.Clear();
         File.Delete(Path.Combine(Application.StartupPath, "weight.txt"));
+        电子秤.Utils.NorvoNexScales.EB_Disconnect();
     }
 
     private static void Stop(object sender, EventArgs e)

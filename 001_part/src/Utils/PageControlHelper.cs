@@ -8,8 +8,8 @@ namespace 电子秤.Utils
 {
 /// <summary>
 /// Lays out one page of controls built from Values into Parent, filling rows first or, with
-/// FirstLeft, columns first, and adds previous and next page buttons. listIndex[p] holds the start
-/// index for page p + 1, recorded while page p is shown.
+/// FirstLeft, columns first, and adds previous and next page buttons. listIndex[p] holds the index
+/// of the last item shown on page p, recorded while page p is shown; page p + 1 starts after it.
 /// </summary>
 public  class PageControlHelper
 {
@@ -109,8 +109,8 @@ public  class PageControlHelper
         {
             if (i >= stratrIndex && !upperLimit)
             {
-                // Ends as the index of the last placed item, which is then stored as the next
-                // page's start.
+                // Ends as the index of the last placed item, which is then stored so that the
+                // next page starts after it.
                 stratrIndex = i;
                 Control control = GetControl(item);
                 control.Location = new Point(X, Y);
@@ -229,7 +229,7 @@ public  class PageControlHelper
         // earlier pages throws ArgumentOutOfRangeException.
         if (Page == 0)
             return 0;
-        return listIndex[Page - 1];
+        return listIndex[Page - 1] + 1;
     }
     // 上一页的控件
     private Control GetPrePage()

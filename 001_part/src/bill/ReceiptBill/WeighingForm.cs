@@ -7,7 +7,7 @@ namespace 电子秤.bill.ReceiptBill
 {
     /// <summary>
     /// 称重: 读取电子秤的重量并换算成明细的单位; weightType 为"无需称重"时手工输入数量.
-    /// 确定后明细记下数量和"已过称"并保存
+    /// 确定后明细记下数量、金额和"已过称"并保存
     /// </summary>
     public class WeighingForm : Form
     {
@@ -89,6 +89,7 @@ namespace 电子秤.bill.ReceiptBill
             try
             {
                 _item["amount"] = amount;
+                _item["money"] = decimal.Round(amount * _item.Value<decimal>("price"), 2);
                 _item["memo"] = "已过称";
                 new 电子秤.bal.DeliveryBill().saveItem(_item);
                 DialogResult = DialogResult.OK;
