@@ -447,11 +447,11 @@ namespace VALVINOR.BAL
         #region Json转换
         public virtual string ToJson()
         {
-            return null;
+            return JsonConvert.SerializeObject(this);
         }
         public virtual void FromJson(string json)
         {
-
+            JsonConvert.PopulateObject(json, this, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
         }
 
         #endregion

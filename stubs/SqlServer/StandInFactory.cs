@@ -1,8 +1,12 @@
 // Stand-in for SQL Server's ADO.NET provider (SQL Server can't be had here). Connections, parameters
-// and data go to MariaDB through MySqlConnector; the one thing added is SQL Server's rule that a
-// stored-procedure call may omit a declared parameter: here the omitted parameter is passed as NULL.
+// and data go to MariaDB through MySqlConnector; two things of SQL Server are added: a stored-procedure
+// call may omit a declared parameter (here the omitted parameter is passed as NULL), and a date-time
+// sent as text is converted (here a text parameter that is exactly a date-time in the current
+// culture's general format is passed as a date-time; MariaDB would store a zero date).
+using System;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using MySqlConnector;
 
 namespace SqlServerStandIn
@@ -38,14 +42,24 @@ namespace SqlServerStandIn
         public override void Cancel() { _inner.Cancel(); }
         public override void Prepare() { _inner.Prepare(); }
         protected override DbParameter CreateDbParameter() { return _inner.CreateParameter(); }
-        public override int ExecuteNonQuery() { AddOmittedParameters(); return _inner.ExecuteNonQuery(); }
-        public override object ExecuteScalar() { AddOmittedParameters(); return _inner.ExecuteScalar(); }
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { AddOmittedParameters(); return _inner.ExecuteReader(behavior); }
+        public override int ExecuteNonQuery() { AddOmittedParameters(); PassDateTexts(); return _inner.ExecuteNonQuery(); }
+        public override object ExecuteScalar() { AddOmittedParameters(); PassDateTexts(); return _inner.ExecuteScalar(); }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { AddOmittedParameters(); PassDateTexts(); return _inner.ExecuteReader(behavior); }
 
         protected override void Dispose(bool disposing)
         {
             if (disposing) _inner.Dispose();
             base.Dispose(disposing);
+        }
+
+        private void PassDateTexts()
+        {
+            foreach (MySqlParameter p in _inner.Parameters)
+            {
+                DateTime date;
+                if (p.Value is string && DateTime.TryParseExact((string)p.Value, "G", CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
+                    p.Value = date;
+            }
         }
 
         private void AddOmittedParameters()

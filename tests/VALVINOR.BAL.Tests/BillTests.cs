@@ -155,6 +155,26 @@ public class BillTests
     }
 
     [Fact]
+    public void AJsonAuditOfAListedBillKeepsItsDate()
+    {
+        Bill bill = new Bill();
+        DataRow rec = NewBill(bill, "J002", "苹果");
+        bill.Insert(rec);
+        JObject audit = new JObject
+        {
+            { "rec", JArray.Parse(bill.DoAction("GetDataTable", "[BillNo]='J002'")) },
+            { "items", JArray.Parse(bill.DoAction("GetItemTable", rec["ID"].ToString())) },
+            { "auditID", Guid.NewGuid().ToString() },
+            { "auditName", "王五" },
+            { "date", "2024-01-05 10:00:00" },
+        };
+        Assert.Equal(JTokenType.Null, audit["rec"][0]["AuditDate"].Type);
+        bill.DoAction("Audit", audit.ToString());
+        Assert.Equal("1", bill.DoAction("IsAudit", audit["rec"].ToString()));
+        Assert.Equal(new DateTime(2024, 1, 5, 10, 0, 0), (DateTime)JArray.Parse(bill.DoAction("GetDataTable", "[BillNo]='J002'"))[0]["AuditDate"]);
+    }
+
+    [Fact]
     public void PagingAndSumsThroughTheStoredProcedures()
     {
         Bill bill = new Bill();

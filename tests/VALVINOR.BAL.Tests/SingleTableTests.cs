@@ -164,4 +164,14 @@ public class SingleTableTests
         e.Delete();
         Assert.Equal(5, e.GetCount(""));
     }
+
+    [Fact]
+    public void EntityReadsBackWhatItWroteAsJson()
+    {
+        GoodsEntity e = new GoodsEntity { ID = Guid.NewGuid(), NO = "E1", Name = "梨", Price = 2.5m, IsAuto = true };
+        GoodsEntity copy = new GoodsEntity();
+        copy.FromJson(e.ToJson());
+        Assert.Equal(new object[] { e.ID, "E1", "梨", 2.5m, true, "T_Goods" }, new object[] { copy.ID, copy.NO, copy.Name, copy.Price, copy.IsAuto, copy.TableName });
+        Assert.Equal(e.UnSaveColumns, copy.UnSaveColumns);
+    }
 }
