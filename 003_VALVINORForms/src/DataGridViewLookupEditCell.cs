@@ -9,10 +9,13 @@ namespace VALVINOR.Forms
     {
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
-            //调用基类  
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            //调用基类 (Mono 的 TextBoxCell 会换上它自己的文本框作编辑控件, 所以在 Mono 下不调用)
+            if (Type.GetType("Mono.Runtime") == null)
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
             //添加数据  
             DataGridViewLookupEditControl c = DataGridView.EditingControl as DataGridViewLookupEditControl;
+            // Mono's grid hands itself to the editing control only after this call
+            c.EditingControlDataGridView = DataGridView;
             // The cast throws if the cell sits in a column of another type; every setting below is
             // copied from the column so the editor matches the column's configuration.
             DataGridViewLookupEditColumn fc =(DataGridViewLookupEditColumn)OwningColumn;
@@ -31,7 +34,7 @@ namespace VALVINOR.Forms
             c.SelectForm = fc.SelectForm;
             // The initial value is applied last, so the display-text lookup it triggers sees every
             // setting above.
-            c.EditValue=initialFormattedValue;
+            c.EditValue=GetValue(rowIndex);
         }
         //定义编辑用的控件  
         [System.ComponentModel.Browsable(false)]

@@ -95,8 +95,20 @@ namespace VALVINOR.Forms
             return false;
         }
 
+        /// <summary>
+        /// Mono's grid does not ask EditingControlWantsInputKey and takes Enter and the arrows
+        /// itself; claiming them as input keys keeps them with the control, as .NET's grid does.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return EditingControlWantsInputKey(keyData, false) || base.IsInputKey(keyData);
+        }
+
         public void PrepareEditingControlForEdit(bool selectAll)
         {
+            // .NET's grid focuses the editing control, Mono's does not; typing opens the popup
+            // only while the control has the focus.
+            Focus();
         }
 
         /// <summary>

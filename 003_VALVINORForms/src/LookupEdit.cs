@@ -280,7 +280,12 @@ namespace VALVINOR.Forms
                 // Columns are rebuilt only when the source reference changes, so assigning the
                 // same object again does not pick up new column settings.
                 if (bindingSource.DataSource == value) return;
+                // Mono's BindingSource clears the view's RowFilter when it binds, .NET's keeps it;
+                // a shared table keeps a filter typed in another LookupEdit.
+                var dt = GetDataTableFromDataSource(value);
+                var rowFilter = dt == null ? null : dt.DefaultView.RowFilter;
                 bindingSource.DataSource = value;
+                if (dt != null && dt.DefaultView.RowFilter != rowFilter) dt.DefaultView.RowFilter = rowFilter;
                 UpdateGridView();
             }
         }

@@ -31,18 +31,19 @@ public class ExampleForm : Form
         DataTable table = (DataTable)goods.GetDataTable("", "Code");
         source.DataSource = table;
 
-        LookupEdit lookup = new LookupEdit { Left = 10, Top = 10, Width = 200, ValueMember = "ID", DisplayMembers = "Code,Name", DataSource = table };
+        // Each lookup filters the view of its own copy, so typing in one leaves the others as they are.
+        LookupEdit lookup = new LookupEdit { Left = 10, Top = 10, Width = 200, ValueMember = "ID", DisplayMembers = "Code,Name", DataSource = table.Copy() };
         LookupSys paged = new LookupSys { Left = 10, Top = 40, Width = 200, PageHelper = goods, ValueMember = "ID", DisplayMembers = "Code,Name", OrderBy = "Code", FilterStr = "[Name] like '%{0}%'" };
         TDLookUpEdit tdLookup = new TDLookUpEdit { Left = 10, Top = 70, Width = 200 };
         tdLookup.Properties.ValueMember = "ID";
         tdLookup.Properties.DisplayMember = "Name";
         tdLookup.Properties.FilterMembers = "Code,Name";
-        tdLookup.Properties.DataSource = table;
+        tdLookup.Properties.DataSource = table.Copy();
 
         DataGridView grid = new DataGridView { Left = 10, Top = 110, Width = 600, Height = 200, DataSource = source };
         grid.AutoGenerateColumns = false;
         grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Code", HeaderText = "编号" });
-        grid.Columns.Add(new DataGridViewLookupEditColumn { DataPropertyName = "ID", HeaderText = "商品", Width = 200, ValueMember = "ID", DisplayMembers = "Code,Name", DataSource = table });
+        grid.Columns.Add(new DataGridViewLookupEditColumn { DataPropertyName = "ID", HeaderText = "商品", Width = 200, ValueMember = "ID", DisplayMembers = "Code,Name", DataSource = table.Copy() });
 
         nameBinding = new VALVINOR.Forms.Binding(txtName, "Text", source.CurrencyManager, "Name");
         source.CurrentChanged += (s, e) => nameBinding.WriteValue(source.Current);

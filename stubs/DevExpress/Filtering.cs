@@ -13,7 +13,6 @@ namespace DevExpress.Data.Filtering
 
     public enum BinaryOperatorType
     {
-        Equal,
         Like
     }
 
@@ -21,24 +20,21 @@ namespace DevExpress.Data.Filtering
     {
         private readonly string _property;
         private readonly object _value;
-        private readonly BinaryOperatorType _type;
 
         public BinaryOperator(string propertyName, object value, BinaryOperatorType type)
         {
             _property = propertyName;
             _value = value;
-            _type = type;
         }
 
         public override string ToString()
         {
-            return "[" + _property + "] " + (_type == BinaryOperatorType.Like ? "Like" : "=") + " '" + string.Format("{0}", _value).Replace("'", "''") + "'";
+            return "[" + _property + "] Like '" + string.Format("{0}", _value).Replace("'", "''") + "'";
         }
     }
 
     public enum GroupOperatorType
     {
-        And,
         Or
     }
 

@@ -43,6 +43,31 @@ public class ControlTests
     }
 
     [Fact]
+    public void GridCellEditsWithItsLookupAndKeepsThePickedValue()
+    {
+        DataGridViewLookupEditColumn column = new DataGridViewLookupEditColumn { ValueMember = "ID", DisplayMembers = "Code,Name", DataSource = Ui.Goods() };
+        DataGridView grid = new DataGridView { AllowUserToAddRows = false, Width = 300 };
+        grid.Columns.Add(column);
+        using (Form form = Ui.Show(grid))
+        {
+            grid.Rows.Add(new object[] { 1 });
+            grid.CurrentCell = grid.Rows[0].Cells[0];
+            Assert.True(grid.BeginEdit(true));
+            DataGridViewLookupEditControl edit = Assert.IsType<DataGridViewLookupEditControl>(grid.EditingControl);
+            Assert.Equal(1, edit.EditValue);
+            edit.Text = "苹果";
+            Ui.Pump();
+            Ui.Press(edit, Keys.Down);
+            Message enter = Message.Create(edit.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero);
+            Assert.False(edit.PreProcessMessage(ref enter));
+            Ui.Press(edit, Keys.Return);
+            Assert.True(grid.EndEdit());
+            Assert.Equal(3, grid.Rows[0].Cells[0].Value);
+            Assert.Equal("B01|苹果汁", grid.Rows[0].Cells[0].FormattedValue);
+        }
+    }
+
+    [Fact]
     public void LookupSysPagesThroughTheBusinessObject()
     {
         DBHelper db = DBHelper.Default;
@@ -109,6 +134,29 @@ public class ControlTests
             Assert.Equal(1, edit.EditValue);
             Assert.Equal("A01 苹果", edit.Text);
             Assert.Equal("A01 苹果", edit.SelectedText);
+        }
+    }
+
+    [Fact]
+    public void TDLookUpEditKeepsTheKeyboardWhileItsListIsOpen()
+    {
+        TDLookUpEdit edit = new TDLookUpEdit();
+        edit.Properties.ValueMember = "ID";
+        edit.Properties.DisplayMember = "Name";
+        edit.Properties.FilterMembers = "Code,Name";
+        edit.Properties.DataSource = Ui.Goods();
+        using (Form form = Ui.Show(edit, new TextBox()))
+        {
+            edit.EditValue = 1;
+            edit.Text = "A0";
+            Ui.Pump();
+            Assert.True(edit.PopupForm.Visible);
+            Assert.True(edit.Focused);
+            ListBox list = Ui.Get<ListBox>(edit.PopupForm, "_list");
+            Assert.Equal(edit.Properties.DropDownRows, list.ClientSize.Height / list.ItemHeight);
+            Ui.Press(edit, Keys.Escape);
+            Assert.False(edit.PopupForm.Visible);
+            Assert.Equal("苹果", edit.Text);
         }
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.XtraEditors.LookUpEdit (DevExpress is not served here): a text box whose
-// typed text filters a popup list of the data source's rows; Enter or a click accepts the
-// selected row, Escape cancels, F4 opens and closes the list.
+// typed text filters a popup list of the data source's rows; the text box keeps the keyboard while
+// the list is open; Enter or a click accepts the selected row, Escape cancels and shows the value's
+// text again, F4 opens and closes the list.
 using System;
 using System.Data;
 using System.Drawing;
@@ -96,7 +97,10 @@ namespace DevExpress.XtraEditors
                 return;
             _popupForm.Fill(_properties.Adapter.View, _properties.DisplayMember);
             _popupForm.Location = PointToScreen(new Point(0, Height));
+            _popupForm.ShowRows(Width, _properties.DropDownRows);
             _popupForm.Show(FindForm());
+            FindForm().Activate();
+            Focus();
         }
 
         public void ClosePopup(PopupCloseMode closeMode)
@@ -110,8 +114,7 @@ namespace DevExpress.XtraEditors
             int index = _popupForm.SelectedIndex;
             _popupForm.Hide();
             bool accept = closeMode == PopupCloseMode.Normal && index >= 0;
-            if (accept)
-                EditValue = _properties.Adapter.View[index][_properties.ValueMember];
+            EditValue = accept ? _properties.Adapter.View[index][_properties.ValueMember] : _value;
             _properties.Adapter.Filter(null);
             _properties.RaiseCloseUp(this, new CloseUpEventArgs(accept));
         }
@@ -159,6 +162,11 @@ namespace DevExpress.XtraEditors
         public int Count
         {
             get { return _list.Items.Count; }
+        }
+
+        internal void ShowRows(int width, int rows)
+        {
+            ClientSize = new Size(width, _list.ItemHeight * rows + _list.Height - _list.ClientSize.Height);
         }
 
         internal void Fill(DataView view, string displayMember)

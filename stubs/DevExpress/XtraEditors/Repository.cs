@@ -8,9 +8,7 @@ namespace DevExpress.XtraEditors.Controls
 {
     public enum TextEditStyles
     {
-        Standard,
-        DisableTextEditor,
-        HideTextEditor
+        Standard
     }
 
     public class KeyPressHelper
@@ -185,11 +183,9 @@ namespace DevExpress.XtraEditors.Registrator
         public EditorClassInfo(string name, Type editorType, Type propertiesType, Type viewInfoType, ButtonEditPainter painter,
             bool designTimeVisible, EditImageIndexes imageIndex, Type accessibleType)
         {
-            Name = name;
             PropertiesType = propertiesType;
         }
 
-        public string Name { get; private set; }
         public Type PropertiesType { get; private set; }
     }
 }
