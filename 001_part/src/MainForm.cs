@@ -97,12 +97,14 @@ namespace 电子秤
 
         private void btnDelivery_Click(object sender, EventArgs e)
         {
-            new bill.DeliveryBill.DeliveryListForm().ShowDialog(this);
+            using (bill.DeliveryBill.DeliveryListForm form = new bill.DeliveryBill.DeliveryListForm())
+                form.ShowDialog(this);
         }
 
         private void btnSetting_Click(object sender, EventArgs e)
         {
-            new settingForm().ShowDialog(this);
+            using (settingForm form = new settingForm())
+                form.ShowDialog(this);
         }
 
         /// <summary>

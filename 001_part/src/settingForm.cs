@@ -20,10 +20,10 @@ public class settingForm : System.Windows.Forms.Form
 		InitializeComponent();
 		
 		
-		comb_Port.Text = "COM2";
-		comb_Baudrate.Text = "9600";
-		// Only the saved portState changes the start-up caption and locks the combos; port and
-		// baud always start at COM2 and 9600.
+		comb_Port.Text = string.Format("{0}", Config.GetConfig("strPort") ?? "COM2");
+		comb_Baudrate.Text = string.Format("{0}", Config.GetConfig("strBaudrate") ?? "9600");
+		// Port and baud start as saved, COM2 and 9600 until they are saved; only the saved
+		// portState changes the start-up caption and locks the combos.
 		if (string.Format("{0}", Config.GetConfig("portState"))== "开启")
 		{
 			btn_Connect.Text = "关闭端口";

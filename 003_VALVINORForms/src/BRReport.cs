@@ -59,7 +59,7 @@ namespace VALVINOR.Forms
                 if (!string.IsNullOrEmpty(VALVINOR.BAL.BRConfigEx.GetConfig(reprotName)))
                     report.LayoutStr = VALVINOR.BAL.BRConfigEx.GetConfig(reprotName);
                 report.DataSource = dataSource;
-                RepDesignerForm frm = new RepDesignerForm();
+                using RepDesignerForm frm = new RepDesignerForm();
                 frm.OpenReport(report);
                 frm.ShowDialog();
                 // An empty designer layout is not saved, so the stored layout stays as it was.

@@ -108,12 +108,15 @@ public class DeliveryTests : IDisposable
             Assert.False(Terminal.Get<ToolStripButton>(form, "btnNextPage").Enabled);
             Terminal.Get<ToolStripButton>(form, "btnFirstPage").PerformClick();
             Assert.Equal("猪肉", Lines(form)[0]);
+            form.Height -= 200; // the tile area now holds fewer than the 40 lines
             Terminal.Get<ToolStripComboBox>(form, "cmbPageSize").SelectedIndex = 3;
             Assert.Equal(40, Lines(form).Length);
 
+            Click(Terminal.Get<PageControlHelper>(form, "pageHelperItem").btnNext);
             TextBox filter = Terminal.Get<TextBox>(form, "txtMat");
             filter.Text = "物料3";
             Assert.Equal(new[] { "物料3", "物料30", "物料31", "物料32", "物料33", "物料34", "物料35", "物料36" }, Lines(form));
+            Assert.Equal(Lines(form), Terminal.Tiles(form, "panelItem", "Item").Select(l => (string)l["material_name"]).ToArray());
             filter.Text = "";
             Assert.Equal(40, Lines(form).Length);
         }
@@ -139,8 +142,10 @@ public class DeliveryTests : IDisposable
             Assert.Equal(2.25m, (decimal)Line("D1", "D1-2")["amount"]);
             Assert.Equal("已过称", (string)Terminal.Tiles(form, "panelItem", "Item")[1]["memo"]);
 
+            WeighingForm dialog = null;
             Terminal.When<WeighingForm>(f =>
             {
+                dialog = f;
                 Terminal.Get<TextBox>(f, "txtAmount").Text = "12";
                 Terminal.Get<Button>(f, "btnOK").PerformClick();
             });
@@ -148,6 +153,7 @@ public class DeliveryTests : IDisposable
             Assert.Equal("未知单位：个，无法进行基本的称重操作", Terminal.Messages.Single());
             Assert.Equal(12m, (decimal)Line("D1", "D1-4")["amount"]);
             Assert.Equal("无需称重", (string)Line("D1", "D1-4")["weightType"]);
+            Assert.True(dialog.IsDisposed);
         }
     }
 

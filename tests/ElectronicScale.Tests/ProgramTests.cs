@@ -50,11 +50,13 @@ public class SignInTests
     {
         Config.SetConfig("portState", "开启");
         Config.SetConfig("strPort", "COM3");
-        Config.SetConfig("strBaudrate", 9600);
+        Config.SetConfig("strBaudrate", 19200);
         Terminal.PutOnScale(1.5m);
         new MainForm().Dispose();
         Assert.Equal(1.5m, 电子秤.Utils.NorvoNexScales.EB_GetWeight());
         Assert.Equal("开启", Config.GetConfig("portState").ToString());
+        using (settingForm form = new settingForm())
+            Assert.Equal("COM3 19200", Terminal.Get<ComboBox>(form, "comb_Port").Text + " " + Terminal.Get<ComboBox>(form, "comb_Baudrate").Text);
 
         电子秤.Utils.NorvoNexScales.EB_Disconnect();
         Assert.Equal(0m, 电子秤.Utils.NorvoNexScales.EB_GetWeight());

@@ -13,6 +13,8 @@ public class ReportTests
         BRConfigEx.Connfigs = null;
     }
 
+    private static RepDesignerForm designer;
+
     /// <summary>Answers the layout editor once it is open: writes the text and saves, or cancels.</summary>
     private static void AnswerDesigner(string layout)
     {
@@ -22,6 +24,7 @@ public class ReportTests
             RepDesignerForm form = Application.OpenForms.OfType<RepDesignerForm>().FirstOrDefault();
             if (form == null) return;
             timer.Stop();
+            designer = form;
             TextBox text = form.Controls.OfType<TextBox>().Single();
             Assert.Contains("<", text.Text);
             if (layout == null)
@@ -46,6 +49,7 @@ public class ReportTests
         AnswerDesigner("<XtraReport Name=\"送货单\" />");
         BRReport.ShowReportSetting("送货单", data);
         Assert.Equal("<XtraReport Name=\"送货单\" />", BRConfigEx.GetConfig("送货单"));
+        Assert.True(designer.IsDisposed);
         Assert.Equal("<XtraReport Name=\"送货单\" />", BRReport.CreateReport("送货单", data).LayoutStr);
 
         AnswerDesigner(null);

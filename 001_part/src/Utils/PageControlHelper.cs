@@ -55,7 +55,7 @@ public  class PageControlHelper
     public System.Collections.IEnumerable Values
     {
         get { return values; }
-        set { values = value; }
+        set { values = value; Page = 0; } // 新数据从第一页开始
     }
     
     public delegate Control CreateControlHandler(object value);

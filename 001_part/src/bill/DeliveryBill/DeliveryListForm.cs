@@ -176,7 +176,7 @@ namespace 电子秤.bill.DeliveryBill
 			{
 			    MessageBox.Show("未知单位："+unit+"，无法进行基本的称重操作");
 			    
-			    WeighingForm formNo = new WeighingForm();
+			    using WeighingForm formNo = new WeighingForm();
 		    	// The flag is set on the item object the tile holds before the dialog opens. On
 		    	// cancel the bill is fetched again, so matList and the tiles are rebuilt from
 		    	// fresh data.
@@ -198,7 +198,7 @@ namespace 电子秤.bill.DeliveryBill
 		    	}
 			    return;
 			}
-            WeighingForm materialForm = new WeighingForm();
+            using WeighingForm materialForm = new WeighingForm();
             materialForm.Item = obj;
             if (materialForm.ShowDialog(this) == DialogResult.OK)
             {
@@ -488,7 +488,7 @@ namespace 电子秤.bill.DeliveryBill
             parameter["year"] = string.Format("{0}", date[0]);
             parameter["month"] = string.Format("{0}", date[1]);
             parameter["day"] = string.Format("{0}", date[2]);
-            DateForm form = new DateForm();
+            using DateForm form = new DateForm();
             form.Item = parameter;
             if (form.ShowDialog(this) == DialogResult.OK)
             {
@@ -500,7 +500,7 @@ namespace 电子秤.bill.DeliveryBill
         //添加物料
         private void lblAddMat_Click(object sender, EventArgs e)
         {
-            AddMaterialForm form = new AddMaterialForm();
+            using AddMaterialForm form = new AddMaterialForm();
 
             if (form.ShowDialog(this) == DialogResult.OK)
             {
@@ -552,7 +552,7 @@ namespace 电子秤.bill.DeliveryBill
                 dataItems["material_id"] = mat_id;
                 dataItems["sto_price"] = price;
                 dataItems["sto_amount"] = sto_amount;
-                AddListForm addListItems = new AddListForm();
+                using AddListForm addListItems = new AddListForm();
                 addListItems.Item = dataItems;
                 if (addListItems.ShowDialog(this) == DialogResult.OK)
                 {

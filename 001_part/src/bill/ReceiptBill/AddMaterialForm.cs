@@ -62,7 +62,7 @@ namespace 电子秤.bill.ReceiptBill
 
         private void btnType_Click(object sender, EventArgs e)
         {
-            TypeForm form = new TypeForm();
+            using TypeForm form = new TypeForm();
             form.Item = new JArray(materials.Select(m => string.Format("{0}", m["type_name"])).Distinct().Select(t => new JObject { { "type_name", t } }));
             form.ShowDialog(this);
         }
