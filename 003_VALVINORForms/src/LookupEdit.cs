@@ -654,11 +654,10 @@ namespace VALVINOR.Forms
                 Form parentForm = this.FindForm();
                 if (parentForm != null)
                 {
-                    // Activating the parent form first hands focus back to it before the popup is
-                    // released.
+                    // Activating the parent form hands focus back to it. The popup stays owned:
+                    // Mono's RemoveOwnedForm moves its window off screen for good.
                     if (popupForm.ContainsFocus)
                         parentForm.Activate();
-                    parentForm.RemoveOwnedForm(popupForm);
                     this.Focus();
                     // Places the caret after the display text that was just written.
                     SelectionStart = Text.Length;
@@ -686,7 +685,6 @@ namespace VALVINOR.Forms
                 {
                     if (popupForm.ContainsFocus)
                         parentForm.Activate();
-                    parentForm.RemoveOwnedForm(popupForm);
                     this.Focus();
                 }
             }

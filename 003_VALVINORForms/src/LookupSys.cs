@@ -160,12 +160,13 @@ namespace VALVINOR.Forms
                     if (!popupForm.Visible)
                     {
                         // Shown with the host form as owner so it stays above it; the host is
-                        // reactivated so keystrokes keep going to the text box.
+                        // reactivated and the box focused so keystrokes keep going to the text box.
                         popupForm.Show(form2); //父类
                         // Each show adds one Move handler; ClosePopup and CancelPopup remove one,
                         // so show and hide must stay paired.
                         form2.Move += new EventHandler(frm_Move);
                         form2.Activate();
+                        this.Focus();
                     }
                 }
             }

@@ -96,6 +96,12 @@ public class ControlTests
             edit.ClosePopup();
             Assert.Equal(2, edit.EditValue);
             Assert.Equal("C02|苹果2", edit.Text);
+            edit.Focus();
+            Ui.Press(edit, Keys.Return);
+            edit.Text += "x"; // a key typed after the list closed opens it again
+            Ui.Pump();
+            Assert.True(edit.Focused);
+            Assert.Equal("C02|苹果2x", edit.Text);
 
             edit.EditValue = 7;
             Assert.Equal("C07|梨7", edit.Text);

@@ -60,6 +60,7 @@ public class LookupEditTests
             edit.Text = "香";
             Ui.Pump();
             Assert.True(edit.IsPopupOpen);
+            Assert.True(Ui.OnScreen(Ui.Get<Form>(edit, "PopupForm")));
             Ui.Press(edit, Keys.Escape);
             Assert.False(edit.IsPopupOpen);
             Assert.Equal(1, edit.EditValue);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -43,6 +44,15 @@ public static class Ui
             Application.DoEvents();
             System.Threading.Thread.Sleep(10);
         }
+    }
+
+    /// <summary>Whether the X server shows the form: xwininfo reports its window IsViewable.</summary>
+    public static bool OnScreen(Form form)
+    {
+        Process p = Process.Start(new ProcessStartInfo("xwininfo", "-id " + form.Handle) { UseShellExecute = false, RedirectStandardOutput = true });
+        string info = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        return info.Contains("IsViewable");
     }
 
     public static T Get<T>(object o, string name)
