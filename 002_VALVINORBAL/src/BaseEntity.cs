@@ -333,7 +333,7 @@ namespace VALVINOR.BAL
         /// <returns></returns>
         protected virtual DbParameter CreatePara(string name, object value)
         {
-            return DBHelper.Default.StatementFactory.AdjastParameters(new string[] { name }, new Type[] { value.GetType() }, new object[] { value })[0];
+            return DBHelper.Default.StatementFactory.AdjastParameters(new string[] { name }, new Type[] { value == null ? typeof(object) : value.GetType() }, new object[] { value })[0];
         }
 
         protected string BuildParameterName(string name)
@@ -422,7 +422,7 @@ namespace VALVINOR.BAL
             List<PropertyInfo> infos = new List<PropertyInfo>();
             foreach (PropertyInfo info in GetType().GetProperties())
             {
-                table.Columns.Add(info.Name, info.PropertyType);
+                table.Columns.Add(info.Name, Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType);
                 infos.Add(info);
             }
             DataRow row = table.NewRow();

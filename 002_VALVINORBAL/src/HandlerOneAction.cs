@@ -123,8 +123,8 @@ namespace VALVINOR.BAL
 
       outputParm.Direction = ParameterDirection.Output;
       pars.Add(outputParm);
-      helper.ExecuteNonQuery("sp_Pager2005", pars.ToArray());
-      helper.CommandType = CommandType.Text;
+      try { helper.ExecuteNonQuery("sp_Pager2005", pars.ToArray()); }
+      finally { helper.CommandType = CommandType.Text; }
       return Util.ToInt32(outputParm.Value);
 
     }
@@ -149,8 +149,9 @@ namespace VALVINOR.BAL
                                         helper.StatementFactory.AdjastParameter("pageSize", typeof(int), pageSize),
                                         helper.StatementFactory.AdjastParameter("pageIndex", typeof(int), pageIndex),
                                         helper.StatementFactory.AdjastParameter("recordCount", typeof(int), 1)});
-      DataTable tbl = helper.ExecuteDataSet("sp_Pager2005", pars.ToArray()).Tables[0];
-      helper.CommandType = CommandType.Text;
+      DataTable tbl;
+      try { tbl = helper.ExecuteDataSet("sp_Pager2005", pars.ToArray()).Tables[0]; }
+      finally { helper.CommandType = CommandType.Text; }
       if (tbl.Columns.Contains("ROWID")) tbl.Columns.Remove("ROWID");
       return tbl;
     }
@@ -171,8 +172,9 @@ namespace VALVINOR.BAL
                                         helper.StatementFactory.AdjastParameter("tblName", typeof(string), Handler.TableName),
                                         helper.StatementFactory.AdjastParameter("strGetFields", typeof(string), "count(*)"),
                                         helper.StatementFactory.AdjastParameter("strWhere", typeof(string), where)});
-      DataTable tbl = helper.ExecuteDataSet("sp_tblsum", pars.ToArray()).Tables[0];
-      helper.CommandType = CommandType.Text;
+      DataTable tbl;
+      try { tbl = helper.ExecuteDataSet("sp_tblsum", pars.ToArray()).Tables[0]; }
+      finally { helper.CommandType = CommandType.Text; }
       return tbl;
     }
 

@@ -71,7 +71,7 @@ namespace VALVINOR.BAL
             DataTable table = (DataTable)JsonConvert.DeserializeObject(jsonVal, typeof(DataTable), new DataTableConverter());
             DataRow row = table.Rows.Count > 0 ? table.Rows[0] : null;
             Create(row);
-            return JsonConvert.SerializeObject(row.Table, new DataTableConverter());
+            return JsonConvert.SerializeObject(table, new DataTableConverter());
         }
 
         private string DeleteJson(string jsonVal)
@@ -233,8 +233,8 @@ namespace VALVINOR.BAL
             DbParameter dpCount = db.StatementFactory.AdjastParameter("recordCount", typeof(int), 1);
             dpCount.Direction = ParameterDirection.Output;
             paramList.Add(dpCount);
-            db.ExecuteNonQuery("sp_Pager2005", paramList.ToArray());
-            db.CommandType = CommandType.Text;
+            try { db.ExecuteNonQuery("sp_Pager2005", paramList.ToArray()); }
+            finally { db.CommandType = CommandType.Text; }
             return Util.ToInt32(dpCount.Value);
         }
 
@@ -261,8 +261,9 @@ namespace VALVINOR.BAL
                 db.StatementFactory.AdjastParameter("pageIndex" , typeof(int) , pageIndex) ,
                 db.StatementFactory.AdjastParameter("recordCount" , typeof(int) , 1) ,
             });
-            DataTable table = db.ExecuteDataSet("sp_Pager2005", paramList.ToArray()).Tables[0];
-            db.CommandType = CommandType.Text;
+            DataTable table;
+            try { table = db.ExecuteDataSet("sp_Pager2005", paramList.ToArray()).Tables[0]; }
+            finally { db.CommandType = CommandType.Text; }
 
             if (table.Columns.Contains("ROWID")) table.Columns.Remove("ROWID");
             return table;
@@ -284,8 +285,9 @@ namespace VALVINOR.BAL
                 db.StatementFactory.AdjastParameter("strGetFields" , typeof(string) , "count(*)") ,
                 db.StatementFactory.AdjastParameter("strWhere" , typeof(string) , where) ,               
             });
-            DataTable table = db.ExecuteDataSet("sp_tblsum", paramList.ToArray()).Tables[0];
-            db.CommandType = CommandType.Text;
+            DataTable table;
+            try { table = db.ExecuteDataSet("sp_tblsum", paramList.ToArray()).Tables[0]; }
+            finally { db.CommandType = CommandType.Text; }
 
             return table;
         }

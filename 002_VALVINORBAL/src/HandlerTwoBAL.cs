@@ -348,7 +348,7 @@ namespace VALVINOR.BAL
     /// <returns></returns>
     public virtual DataRow GetRowByID(object ID)
     {
-      string whereStr = string.Format("[" + Handler.KeyFiledName + "]='{0}'", ID);
+      string whereStr = "[" + Handler.KeyFiledName + "]=" + Util.FormatParamVal(ID);
       DataTable tbl = GetDataTable(whereStr) as DataTable;
       return tbl.Rows.Count > 0 ? tbl.Rows[0] : null;
     }
@@ -361,7 +361,7 @@ namespace VALVINOR.BAL
     /// <returns></returns>
     public virtual DataRow GetRowByID(object ID,DbTransaction tran)
     {
-      string whereStr = string.Format("[" + Handler.KeyFiledName + "]='{0}'", ID);
+      string whereStr = "[" + Handler.KeyFiledName + "]=" + Util.FormatParamVal(ID);
       DataTable tbl = GetDataTable(whereStr,tran) as DataTable;
       return tbl.Rows.Count > 0 ? tbl.Rows[0] : null;
     }

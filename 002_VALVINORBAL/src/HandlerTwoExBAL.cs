@@ -138,6 +138,10 @@ namespace VALVINOR.BAL
                 tran.Rollback();
                 throw ex;
             }
+            finally
+            {
+                this.Handler.DBHelper.CloseConnection();
+            }
         }
 
         public virtual void UnAudit(object rec, DbTransaction tran)

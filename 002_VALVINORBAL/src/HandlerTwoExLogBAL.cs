@@ -64,6 +64,10 @@ namespace VALVINOR.BAL
                 tran.Rollback();
                 throw ex;
             }
+            finally
+            {
+                this.Handler.DBHelper.CloseConnection();
+            }
         }
 
         public virtual void Audit(object rec, object auditID, string auditName, System.DateTime date, DbTransaction tran)
@@ -84,6 +88,7 @@ namespace VALVINOR.BAL
             else
             {
                 DataRow row = GetDataRow(rec);
+                if (row["AuditDate"] is DBNull) row["AuditDate"] = System.DateTime.Now;
                 Audit(rec, row["AuditID"],
                     row.Table.Columns.Contains("AuditName") ? row["AuditName"].ToString() : "",
                     (System.DateTime)row["AuditDate"]);
@@ -99,6 +104,7 @@ namespace VALVINOR.BAL
             else
             {
                 DataRow row = GetDataRow(rec);
+                if (row["AuditDate"] is DBNull) row["AuditDate"] = System.DateTime.Now;
                 Audit(rec, row["AuditID"],
                     row.Table.Columns.Contains("AuditName") ? row["AuditName"].ToString() : "",
                     (System.DateTime)row["AuditDate"], 
@@ -119,6 +125,10 @@ namespace VALVINOR.BAL
             {
                 tran.Rollback();
                 throw ex;
+            }
+            finally
+            {
+                this.Handler.DBHelper.CloseConnection();
             }
         }
 

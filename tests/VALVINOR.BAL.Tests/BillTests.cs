@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using VALVINOR.BAL.Users;
 using VALVINOR.Data;
@@ -32,6 +34,12 @@ public class BillTests
         return DBHelper.Default.ExecuteDataSet(sql).Tables[0].Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)).ToArray();
     }
 
+    private static bool IsOpen(DBHelper helper)
+    {
+        DbConnection conn = (DbConnection)typeof(DBHelper).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(helper);
+        return conn != null && conn.State == ConnectionState.Open;
+    }
+
     [Fact]
     public void MasterDetailInsertModifyDeleteWithBillLog()
     {
@@ -51,6 +59,10 @@ public class BillTests
 
         bill.Delete(rec);
         Assert.Null(bill.GetRowByID(rec["ID"]));
+        Assert.Null(bill.GetRowByID("B'001"));
+        DbTransaction tran = DBHelper.Default.BeginTransaction();
+        Assert.Null(bill.GetRowByID("B'001", tran));
+        tran.Rollback();
         Assert.Empty(Column("select * from T_BillItem"));
         Assert.Equal(new[] { "修改|备注:m→m2", "删除|单号:B001,备注:m2", "新增|单号:B001,备注:m" }.OrderBy(l => l),
             Column("select [Action],[Content] from Sys_Log where [Key]='B001'").OrderBy(l => l));
@@ -59,7 +71,8 @@ public class BillTests
     [Fact]
     public void BillAuditRefusesSecondAuditAndDelete()
     {
-        Bill bill = new Bill { LogWriter = new BillLog() };
+        DBHelper helper = new DBHelper(DBHelper.Default.ConnStr);
+        Bill bill = new Bill { LogWriter = new BillLog(), Handler = new TableHandler("T_Bill", "ID", helper) };
         DataRow rec = NewBill(bill, "B002", "苹果");
         bill.Insert(rec);
 
@@ -71,6 +84,7 @@ public class BillTests
         Assert.Equal("记录已经被审核，不能删除", message);
 
         bill.UnAudit(rec);
+        Assert.False(IsOpen(helper));
         Assert.False(bill.IsAudit(rec));
         Assert.True(bill.CanDelete(rec, out message));
         string[] log = Column("select [Action],[Content],[UserName] from Sys_Log where [Key]='B002' and [Action] like '%审核'");
@@ -82,18 +96,34 @@ public class BillTests
     [Fact]
     public void BillWithActionLogLogsBillAndLines()
     {
-        LogBill bill = new LogBill();
+        DBHelper helper = new DBHelper(DBHelper.Default.ConnStr);
+        LogBill bill = new LogBill { Handler = new TableHandler("T_Bill", "ID", helper) };
         DataRow rec = NewBill(bill, "B003", "苹果", "梨");
         bill.Insert(rec);
         Assert.Equal(SysUser.UserID, bill.GetRowByID(rec["ID"])["CEmpID"]);
+        helper.CloseConnection();
         bill.Audit(rec);
+        Assert.False(IsOpen(helper));
         Assert.True(bill.IsAudit(rec));
         bill.UnAudit(rec);
+        Assert.False(IsOpen(helper));
         Assert.False(bill.IsAudit(rec));
         bill.Delete(rec);
         Assert.Equal(new[] { "T_Bill|1", "T_Bill|2", "T_Bill|3", "T_BillItem|1", "T_BillItem|2", "T_BillItem|3" },
             Column("select distinct [TableName],[Act] from Sys_ActionLog order by [TableName],[Act]"));
         Assert.Equal(new[] { "2" }, Column("select count(*) from Sys_ActionLog where [TableName]='T_Bill' and [Act]=2"));
+    }
+
+    [Fact]
+    public void AuditWithoutUserTimeStampsAnEmptyAuditDate()
+    {
+        LogBill bill = new HandAuditLogBill();
+        DataRow rec = NewBill(bill, "B004", "苹果");
+        bill.Insert(rec);
+        rec["AuditID"] = Guid.NewGuid();
+        bill.Audit(rec);
+        Assert.True(bill.IsAudit(rec));
+        Assert.IsType<DateTime>(bill.GetRowByID(rec["ID"])["AuditDate"]);
     }
 
     [Fact]

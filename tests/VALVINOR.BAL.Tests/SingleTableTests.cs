@@ -158,6 +158,8 @@ public class SingleTableTests
         e.Modify();
         Assert.Equal(6, e.GetCount("[NO] like 'E%'"));
         Assert.Equal(1, e.GetCount("[Name]='杏'"));
+        Assert.Equal(6, e.GetCount(null));
+        Assert.Equal(DBNull.Value, e.ToDataRow()["AuditDate"]);
 
         DataTable page = e.GetDataTable("[NO] like 'E%'", "NO", 4, 2);
         Assert.Equal(new[] { "E5", "E6" }, page.Rows.Cast<DataRow>().Select(r => (string)r["NO"]).ToArray());

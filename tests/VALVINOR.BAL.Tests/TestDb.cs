@@ -75,6 +75,7 @@ public class GoodsEntity : BaseEntity
     public string NO { get; set; }
     public string Name { get; set; }
     public decimal Price { get; set; }
+    public DateTime? AuditDate { get; set; }
 }
 
 public class Bill : HandlerTwoAction
@@ -89,6 +90,11 @@ public class LogBill : HandlerTwoExLogBAL
     protected override TableHandler CreateTableHandler() { return new TableHandler("T_Bill", "ID", DBHelper.Default); }
     protected override TableHandler CreateItemHandler() { return new TableHandler("T_BillItem", "ID", DBHelper.Default); }
     protected override string GetItemRefField() { return "BillID"; }
+}
+
+public class HandAuditLogBill : LogBill
+{
+    public HandAuditLogBill() { UseSysUserTime = false; }
 }
 
 public class BillLog : BaseBillLog
