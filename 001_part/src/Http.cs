@@ -59,6 +59,8 @@ namespace 电子秤
             Stream s = response.GetResponseStream();
             StreamReader sRead = new StreamReader(s, System.Text.Encoding.UTF8);
             String postContent = sRead.ReadToEnd();
+            sRead.Close();
+            response.Close();
             return postContent;
         }
     }

@@ -40,9 +40,9 @@ public class settingForm : System.Windows.Forms.Form
 	{
 		String strCaption = btn_Connect.Text;
 		String strPort = comb_Port.Text;
-		// Throws FormatException on an empty or non-numeric baud text, before any setting is
-		// written.
-		Int32 nBaudrate = System.Convert.ToInt32(comb_Baudrate.Text);
+		// An empty or non-numeric baud text gives 0, which the scale refuses to connect with.
+		Int32 nBaudrate;
+		Int32.TryParse(comb_Baudrate.Text, out nBaudrate);
 		if (strCaption == "连接端口")
 		{
 			Config.SetConfig("portState", "关闭");

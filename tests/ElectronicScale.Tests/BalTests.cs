@@ -58,6 +58,10 @@ public class BalTests : IDisposable
         Config.SetConfig("appid", "APP-AB1");
         Assert.Equal("没有设置appkey", Assert.Throws<ApplicationException>(() => account.UpdateSaleBill(DateTime.Today, "人民路店", "", 3, 100m, 5m, items)).Message);
 
+        Config.SetConfig("ab_id", "AB9");
+        Terminal.CloseMessagesDuring(account.GetApiInfo);
+        Assert.Equal(new[] { "获取信息失败，请重新登录。错误原因：账套不存在" }, Terminal.Messages.ToArray());
+        Config.SetConfig("ab_id", "AB1");
         account.GetApiInfo();
         Assert.Equal("KEY-AB1", Config.GetConfig("appkey").ToString());
         account.UpdateSaleBill(DateTime.Today, "人民路店", "", 3, 100m, 5m, items);

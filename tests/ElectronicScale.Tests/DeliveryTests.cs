@@ -38,7 +38,7 @@ public class DeliveryTests : IDisposable
 
     private static string[] Lines(DeliveryListForm form)
     {
-        return ((JArray)Terminal.Get<PageControlHelper>(form, "pageHelperItem").Values).Select(b => (string)b["material_name"]).ToArray();
+        return ((System.Collections.IEnumerable)Terminal.Get<PageControlHelper>(form, "pageHelperItem").Values).Cast<JToken>().Select(b => (string)b["material_name"]).ToArray();
     }
 
     private static void Click(Control tile)
@@ -135,6 +135,9 @@ public class DeliveryTests : IDisposable
             Assert.Equal(3m, (decimal)Line("D1", "D1-1")["amount"]);
             Assert.Equal(36m, (decimal)Line("D1", "D1-1")["money"]);
             Assert.Equal("已过称", (string)Line("D1", "D1-1")["memo"]);
+            Terminal.Get<TextBox>(form, "txtMat").Text = "猪肉";
+            Assert.Equal(3m, (decimal)Terminal.Tiles(form, "panelItem", "Item").Single()["amount"]);
+            Terminal.Get<TextBox>(form, "txtMat").Text = "";
 
             Terminal.PutOnScale(2.25m);
             Terminal.When<WeighingForm>(f => Terminal.Get<Button>(f, "btnOK").PerformClick());

@@ -72,6 +72,12 @@ public class SignInTests
         {
             form.Show();
             Button connect = Terminal.Get<Button>(form, "btn_Connect");
+            ComboBox baud = Terminal.Get<ComboBox>(form, "comb_Baudrate");
+            baud.SelectedIndex = baud.Items.IndexOf("");
+            Terminal.CloseMessagesDuring(connect.PerformClick);
+            Assert.Equal(new[] { "open port fail" }, Terminal.Messages.ToArray());
+            Assert.Equal("连接端口", connect.Text);
+            baud.Text = "9600";
             connect.PerformClick();
             Assert.Equal("开启", Config.GetConfig("portState").ToString());
             Assert.Equal("COM2", Config.GetConfig("strPort").ToString());

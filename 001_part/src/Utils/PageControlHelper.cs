@@ -154,8 +154,9 @@ public  class PageControlHelper
         }
         
         // This holds only when items remain after the last placed one, and then at least one item
-        // was placed, so lastBtn is set. The next button tries the slot right of lastBtn, then the
-        // start of the row below, and otherwise takes lastBtn's slot and removes it.
+        // was placed, so lastBtn is set. The next button tries the slot after lastBtn in its row
+        // (its column with FirstLeft), then the start of the next one, and otherwise takes
+        // lastBtn's slot and removes it.
         if (stratrIndex + 1 < i) // 有下一页按钮
         {
             btnNext = GetNexPage();
@@ -163,11 +164,11 @@ public  class PageControlHelper
             { // 先左手排顺序
                 if (lastBtn.Top + lastBtn.Height + Pad + btnNext.Height <= Parent.Height)
                 { // 当前换行就可以
-                    btnNext.Location = new Point(lastBtn.Left + lastBtn.Width + Pad, lastBtn.Top);
+                    btnNext.Location = new Point(lastBtn.Left, lastBtn.Top + lastBtn.Height + Pad);
                 }
                 else if (lastBtn.Left + lastBtn.Width + Pad + btnNext.Width <= Parent.Width)
                 { // 需要换行才可以
-                    btnNext.Location = new Point(Marin, lastBtn.Top + lastBtn.Height + Pad);
+                    btnNext.Location = new Point(lastBtn.Left + lastBtn.Width + Pad, Marin);
                 }
                 else
                 { // 都不行就 替换最后一个

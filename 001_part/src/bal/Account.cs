@@ -236,6 +236,7 @@ namespace 电子秤.bal
             if (result["flag"].ToString() != "0")
             {
                 System.Windows.Forms.MessageBox.Show("获取信息失败，请重新登录。错误原因：" + result["msg"].ToString());
+                return;
             }
 
             var val = result["val"] as JObject;

@@ -311,7 +311,7 @@ namespace 电子秤.bill.DeliveryBill
         {
             string mat_name = txtMat.Text;
             if (matList == null) matList = new JArray();
-            JArray array = new JArray();
+            List<JToken> array = new List<JToken>();
             // Matching is a case-sensitive substring test. The matches are shown in one set,
             // bypassing the page size.
             if (mat_name != "")
@@ -354,7 +354,7 @@ namespace 电子秤.bill.DeliveryBill
                 start = (pageNO - 1) * size;
                 end = size * pageNO - 1;
             }
-            JArray data = new JArray();
+            List<JToken> data = new List<JToken>();
             for (int i = start; i <=end; i++)
             {
                 if (i < matList.Count)
