@@ -69,7 +69,9 @@ public class ButtonImageHelper
 		format.Alignment = StringAlignment.Center;
 		format.LineAlignment = StringAlignment.Center;
 		
-		g.DrawString(btn.Text, btn.Font, new SolidBrush(GetForeColor()), textPos, format);
+		using (Brush textBrush = new SolidBrush(GetForeColor()))
+			g.DrawString(btn.Text, btn.Font, textBrush, textPos, format);
+		format.Dispose();
 		
 		//边框
 		g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -78,17 +80,22 @@ public class ButtonImageHelper
 		// Hover takes priority over focus; BorderColor is used only when neither applies.
 		if (mouseover && btn.Focused)
 		{
+			brush.Dispose();
 			brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
 		}
 		else if (mouseover)
 		{
+			brush.Dispose();
 			brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
 		}
 		else if (btn.Focused)
 		{
+			brush.Dispose();
 			brush = new SolidBrush(ColorTranslator.FromHtml("#338FCC"));
 		}
-		g.DrawPath(new Pen(brush, BorderWidth), GetRoundRectangle(bounds, 2));
+		using (Pen pen = new Pen(brush, BorderWidth))
+		using (GraphicsPath path = GetRoundRectangle(bounds, 2))
+			g.DrawPath(pen, path);
 		
 		// The dashed focus box sits 2 px inside the border, e.g. a 100x30 button gives border
 		// bounds 99x28 and a dashed box of 95x24 at (2,2).

@@ -25,7 +25,9 @@ public class ButtonStyle
 			PointF[] points = new PointF[] { tf, tf2, tf3 };
 			g.FillPolygon(brush, points);
 		}
-		g.FillPath(brush, DrawRoundRect(rectangle.X, rectangle.Y, rectangle.Width - num, rectangle.Height - 1, _radius));
+		using (GraphicsPath path = DrawRoundRect(rectangle.X, rectangle.Y, rectangle.Width - num, rectangle.Height - 1, _radius))
+			g.FillPath(brush, path);
+		brush.Dispose();
 		
 	}
 	/// <summary>

@@ -36,6 +36,7 @@ internal class PageImgButton : Label
             }
             rectbg = new Rectangle(rectbg.Right, 0, rectbg.Width, rectbg.Height);
         }
+        bgimg.Dispose();
         // Keeps the aspect ratio: a 32x24 image in a 30 px high control gives imgH = min(24, 20) =
         // 20 and imgW = 32 * 20 / 24 = 26 with integer division.
         int imgH = Math.Min(Image.Height, rect.Height - 10);
@@ -51,17 +52,22 @@ internal class PageImgButton : Label
         Brush brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
         if (mouseover && Focused)
         {
+            brush.Dispose();
             brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
         }
         else if (mouseover)
         {
+            brush.Dispose();
             brush = new SolidBrush(Color.Black);
         }
         else if (Focused)
         {
+            brush.Dispose();
             brush = new SolidBrush(ColorTranslator.FromHtml("#338FCC"));
         }
-        g.DrawPath(new Pen(brush), GetRoundRectangle(bounds, 2));
+        using (Pen pen = new Pen(brush))
+        using (Drawing2D.GraphicsPath path = GetRoundRectangle(bounds, 2))
+            g.DrawPath(pen, path);
 
         // The dashed focus box is inset 2 px from the border on each side.
         bounds = new Rectangle(bounds.X + 2, bounds.Y + 2, bounds.Width - 4, bounds.Height - 4);

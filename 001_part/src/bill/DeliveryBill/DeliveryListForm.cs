@@ -1235,10 +1235,12 @@ namespace 电子秤.bill.DeliveryBill
                 Rectangle rect = new Rectangle(0, 0, this.Width, this.Height);
                 Image backImg = GetBackImg();
                 g.DrawImage(backImg, rect);
+                backImg.Dispose();
                 // The selection overlay is drawn when the tile has focus or is the current tile.
                 if (this.Focused || this.Equals(CurButton))
                 {
-                    g.DrawImage(Resources.列表选中, rect);
+                    using (Image selected = Resources.列表选中)
+                        g.DrawImage(selected, rect);
                 }
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Center;
@@ -1268,13 +1270,15 @@ namespace 电子秤.bill.DeliveryBill
                     font = new Font(this.Font.FontFamily, fontSize, nameFont.Style);
                 }
                 RectangleF nameRect = new RectangleF(new PointF(2f, 5f), nameSize);
-                g.DrawString(name, font, new SolidBrush(this.ForeColor), nameRect, format);
+                using (Brush nameBrush = new SolidBrush(this.ForeColor))
+                    g.DrawString(name, font, nameBrush, nameRect, format);
+                if (font != nameFont) font.Dispose();
                 format.LineAlignment = StringAlignment.Near;
                 format.Alignment = StringAlignment.Center;
                 float top = nameRect.Y + nameRect.Height;
                 //单号
                 string no = string.Format("{0}", Bill["no"]);
-                e.Graphics.DrawString(no, msgFont, new SolidBrush(Color.Black), new RectangleF(new PointF(2f, top), new SizeF(rect.Width - 2, 20f)), format);
+                e.Graphics.DrawString(no, msgFont, Brushes.Black, new RectangleF(new PointF(2f, top), new SizeF(rect.Width - 2, 20f)), format);
                 //边框
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 // Width and height are reduced so the border stays inside the client area, which
@@ -1285,17 +1289,22 @@ namespace 电子秤.bill.DeliveryBill
                 // black, and selection alone gives blue.
                 if (mouseover && this.Equals(CurButton))
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
                 }
                 else if (mouseover)
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(Color.Black);
                 }
                 else if (this.Equals(CurButton))
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(ColorTranslator.FromHtml("#338FCC"));
                 }
-                g.DrawPath(new Pen(brush), GetRoundRectangle(border, 2));
+                using (Pen pen = new Pen(brush))
+                using (GraphicsPath path = GetRoundRectangle(border, 2))
+                    g.DrawPath(pen, path);
                 // The dashed focus box is inset 2 pixels inside the rounded border.
                 border = new Rectangle(border.X + 2, border.Y + 2, border.Width - 4, border.Height - 4);
                 Pen focusPen = new Pen(Color.Black, 0.5f);
@@ -1305,6 +1314,7 @@ namespace 电子秤.bill.DeliveryBill
                     g.DrawRectangle(focusPen, border);
                 }
                 focusPen.Dispose();
+                format.Dispose();
                 brush.Dispose();
             }
             //根据单据状态获取背景图片
@@ -1392,6 +1402,7 @@ namespace 电子秤.bill.DeliveryBill
                 Rectangle rect = new Rectangle(0, 0, this.Width, this.Height);
                 Image backImg = GetBackImg();
                 g.DrawImage(backImg, rect);
+                backImg.Dispose();
                 StringFormat format = new StringFormat();
                 format.Alignment = StringAlignment.Center;
                 format.LineAlignment = StringAlignment.Far;
@@ -1414,7 +1425,9 @@ namespace 电子秤.bill.DeliveryBill
                     font = new Font(this.Font.FontFamily, fontSize, nameFont.Style);
                 }
                 RectangleF nameRect = new RectangleF(new PointF(2f, 5f), nameSize);
-                g.DrawString(name, font, new SolidBrush(this.ForeColor), nameRect, format);
+                using (Brush nameBrush = new SolidBrush(this.ForeColor))
+                    g.DrawString(name, font, nameBrush, nameRect, format);
+                if (font != nameFont) font.Dispose();
                 format.LineAlignment = StringAlignment.Near;
                 format.Alignment = StringAlignment.Center;
                 float top = nameRect.Y + nameRect.Height;
@@ -1426,24 +1439,29 @@ namespace 电子秤.bill.DeliveryBill
                 // decimal.Round rounds halves to even. For example, 2.345 shows as 2.34 and 2.355
                 // shows as 2.36.
                 string amount = string.Format("{0} {1}", decimal.Round(decimal.Parse(string.Format("{0}", Item["amount"])), 2), Item["unit"]);
-                e.Graphics.DrawString(amount, msgFont, new SolidBrush(Color.Black), new RectangleF(new PointF(2f, top), new SizeF(rect.Width - 2, 18f)), format);
+                e.Graphics.DrawString(amount, msgFont, Brushes.Black, new RectangleF(new PointF(2f, top), new SizeF(rect.Width - 2, 18f)), format);
                 //边框
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 Rectangle border = new Rectangle(rect.X, rect.Y, rect.Width - 1, rect.Height - 2);
                 Brush brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
                 if (mouseover && this.Equals(CurButton))
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(ColorTranslator.FromHtml("#C6A300"));
                 }
                 else if (mouseover)
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(Color.Black);
                 }
                 else if (this.Equals(CurButton))
                 {
+                    brush.Dispose();
                     brush = new SolidBrush(ColorTranslator.FromHtml("#338FCC"));
                 }
-                g.DrawPath(new Pen(brush), GetRoundRectangle(border, 2));
+                using (Pen pen = new Pen(brush))
+                using (GraphicsPath path = GetRoundRectangle(border, 2))
+                    g.DrawPath(pen, path);
                 border = new Rectangle(border.X + 2, border.Y + 2, border.Width - 4, border.Height - 4);
                 Pen focusPen = new Pen(Color.Black, 0.5f);
                 focusPen.DashStyle = DashStyle.Dash;
@@ -1452,6 +1470,7 @@ namespace 电子秤.bill.DeliveryBill
                     g.DrawRectangle(focusPen, border);
                 }
                 focusPen.Dispose();
+                format.Dispose();
                 brush.Dispose();
             }
             //根据过称状态获取背景图片
