@@ -30,6 +30,7 @@ namespace VALVINOR.Forms
                 MemoryStream layoutStream = new MemoryStream();
                 byte[] toBytes = Encoding.UTF8.GetBytes(value);
                 layoutStream.Write(toBytes, 0, toBytes.Length);
+                layoutStream.Position = 0;
                 LoadLayout(layoutStream);
             }
         }

@@ -103,6 +103,9 @@ namespace VALVINOR.Forms
         public void ReadValue(object record)
         {
             object value = propInfo.GetValue(Control, null);
+            // Empty text in a field of another type is an empty value.
+            if (value as string == "" && fieldInfo.PropertyType != typeof(string))
+                value = null;
             if (value != null && value is IConvertible) //将DataSet等数据库类型转换为普通CLR类型
                 value = Convert.ChangeType(value, fieldInfo.PropertyType);
             // A value-type field cannot hold null, so an empty control value is stored as a
@@ -126,7 +129,8 @@ namespace VALVINOR.Forms
 
         /// <summary>
         /// Tells whether the control shows something other than the record value. A database null
-        /// counts as unchanged while the control is null or shows empty text.
+        /// counts as unchanged while the control is null or shows empty text; a text that reads as
+        /// the record value, such as "5" for 5, is unchanged too.
         /// </summary>
         public bool GetValueChanged(object record)
         {
@@ -137,7 +141,7 @@ namespace VALVINOR.Forms
                 return value_ui != null ? !string.IsNullOrEmpty(value_ui.ToString()) : false;
             }
             else if (value_form != null)
-                return !value_form.Equals(value_ui);
+                return !value_form.Equals(value_ui) && !(value_ui is string && value_form.ToString() == (string)value_ui);
 
             return value_ui != null;
         }

@@ -79,8 +79,10 @@ namespace VALVINOR.Forms
             StringFormat sftF = new StringFormat();
             sftF.Alignment = StringAlignment.Center;
             sftF.LineAlignment = StringAlignment.Center;
-            g.DrawString(btn.Text, btn.Font, new SolidBrush(GetForeColor()),
-                rtF, sftF);
+            using (Brush textBrush = new SolidBrush(GetForeColor()))
+                g.DrawString(btn.Text, btn.Font, textBrush,
+                    rtF, sftF);
+            sftF.Dispose();
 
             //绘制外边框
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
@@ -92,19 +94,24 @@ namespace VALVINOR.Forms
             // Hover takes priority over focus; with neither, the BorderColor property is used.
             if (mouseover && btn.Focused)
             {
+                br.Dispose();
                 br = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#C6A300"));
             }
             else if (mouseover)
             {
+                br.Dispose();
                 br = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#C6A300"));
             }
             else if (btn.Focused)
             {
+                br.Dispose();
                 br = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#338FCC"));
             }
 
             // Corner radius is 2, so each corner arc spans a 4x4 box.
-            g.DrawPath(new Pen(br, BorderWidth), GetRoundRectangle(bigRec, 2));
+            using (Pen borderPen = new Pen(br, BorderWidth))
+            using (System.Drawing.Drawing2D.GraphicsPath path = GetRoundRectangle(bigRec, 2))
+                g.DrawPath(borderPen, path);
             //绘制虚线边框
             bigRec = new Rectangle(bigRec.X + 2, bigRec.Y + 2,
                 bigRec.Width - 4, bigRec.Height - 4);

@@ -73,10 +73,10 @@ namespace VALVINOR.Forms
             System.ComponentModel.TypeConverter formattedValueTypeConverter, 
             DataGridViewDataErrorContexts context)
         {
-            // A throwaway control configured like the editing one is built on every paint, so the
-            // shown text is derived the same way as while editing; each call can hit the data
-            // source.
-            DataGridViewLookupEditControl c = new DataGridViewLookupEditControl();
+            // A throwaway control configured like the editing one is built, and disposed, on every
+            // paint, so the shown text is derived the same way as while editing; each call can hit
+            // the data source.
+            using DataGridViewLookupEditControl c = new DataGridViewLookupEditControl();
             DataGridViewLookupEditColumn fc = (DataGridViewLookupEditColumn)OwningColumn;
             c.DropDownWidth = fc.DropDownWidth;
             c.DropDownHeight = fc.DropDownHeight;

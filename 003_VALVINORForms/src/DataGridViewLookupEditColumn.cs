@@ -28,7 +28,7 @@ namespace VALVINOR.Forms
             {
                 // Ensure that the cell used for the template is a DataGridViewLookupEditCell.
                 if (value != null &&
-                    !value.GetType().IsAssignableFrom(typeof(DataGridViewLookupEditCell)))
+                    !typeof(DataGridViewLookupEditCell).IsAssignableFrom(value.GetType()))
                 {
                     throw new InvalidCastException("不是DataGridViewDataWindowCell");
                 }
@@ -58,7 +58,7 @@ namespace VALVINOR.Forms
             }
         }
 
-        [Category("N8"), DefaultValue(100), Browsable(true), Description("下拉框的高度")]
+        [Category("N8"), DefaultValue(180), Browsable(true), Description("下拉框的高度")]
         public int DropDownHeight
         {
             get
@@ -234,7 +234,7 @@ namespace VALVINOR.Forms
         /// <returns></returns>
         public object GetFiledByValue(string filedName, object keyValue)
         {
-            var ctl = new DataGridViewLookupEditControl();
+            using var ctl = new DataGridViewLookupEditControl();
             ctl.DropDownWidth = DropDownWidth;
             ctl.DropDownHeight = DropDownHeight;
             ctl.DropdownDisplayFields = DropdownDisplayFields;
@@ -257,7 +257,7 @@ namespace VALVINOR.Forms
         public override object Clone()
         {
             var item = base.Clone() as DataGridViewLookupEditColumn;
-            item.DropDownWidth = DropDownWidth;
+            item.DropDownWidth = _DropDownWidth;
             item.DropDownHeight = DropDownHeight;
             item.DropdownDisplayFields = DropdownDisplayFields;
             item.DropdownDisplayCaptions = DropdownDisplayCaptions;

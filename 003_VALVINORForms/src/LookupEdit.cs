@@ -111,7 +111,7 @@ namespace VALVINOR.Forms
         /// <summary>
         /// 下拉框的高度
         /// </summary>
-        [Category("N8"), DefaultValue(100), Browsable(true), Description("下拉框的高度")]
+        [Category("N8"), DefaultValue(180), Browsable(true), Description("下拉框的高度")]
         public int DropDownHeight
         {
             get
@@ -133,10 +133,11 @@ namespace VALVINOR.Forms
         {
             get
             {
-                // When no fields are set, the fallback copies DisplayMembers into the field
-                // itself. A later change to DisplayMembers is then no longer picked up.
+                // When no fields are set, the fallback copies DisplayMembers (empty while it is
+                // unset) into the field itself. A later change to a DisplayMembers that was set is
+                // then no longer picked up.
                 if (string.IsNullOrEmpty(_DropdownDisplayFields))
-                    _DropdownDisplayFields = _displayMembers;
+                    _DropdownDisplayFields = _displayMembers ?? "";
                 return _DropdownDisplayFields;
             }
             set
@@ -583,7 +584,7 @@ namespace VALVINOR.Forms
                 form.ClientSize = bounds.Size;
                 form.Location = bounds.Location;
 
-                if (this.Parent != null)
+                if (this.Parent != null && !form.Visible)
                 {
                     // Hiding the parent cancels the popup. ClosePopup and CancelPopup detach this
                     // handler again, so each show and close pair adds and removes it once.

@@ -32,6 +32,7 @@ namespace VALVINOR.Forms
         private string _filterColumns = "";
         private object _editValue;
         private DataRow _selectedRow;
+        private bool _settingText;
 
         public LookupSys()
         {
@@ -83,7 +84,7 @@ namespace VALVINOR.Forms
         /// <summary>
         /// 下拉框的高度
         /// </summary>
-        [DefaultValue(100)]
+        [DefaultValue(180)]
         [Browsable(true)]
         [Description("下拉框的高度")]
         [Category("N8")]
@@ -152,7 +153,7 @@ namespace VALVINOR.Forms
                 Rectangle formBounds = this.CalcPopupFormBounds(size);
                 popupForm.Size = formBounds.Size;
                 popupForm.Location = formBounds.Location;
-                if (this.Parent != null) this.Parent.VisibleChanged += new EventHandler(this.OnParent_VisibleChanged);
+                if (this.Parent != null && !popupForm.Visible) this.Parent.VisibleChanged += new EventHandler(this.OnParent_VisibleChanged);
                 Form form2 = base.FindForm();
                
                 if (form2 != null)
@@ -340,8 +341,8 @@ namespace VALVINOR.Forms
                 {
                     if (value == null)
                     {
-                        // A null value clears the row but leaves the shown text unchanged.
-                        this._selectedRow = null;
+                        // A null value clears the row and the shown text.
+                        this.SelectedRow = null;
                     }else
                     { 
                         //刷新显示值
@@ -367,7 +368,7 @@ namespace VALVINOR.Forms
                     if (value == null)
                     {
                         // Clearing the row clears both text and value; no lookup is done here.
-                        base.Text = string.Empty;
+                        this.SetDisplayText();
                         this._editValue = null;
                     }
                     else
@@ -396,15 +397,19 @@ namespace VALVINOR.Forms
                     str = str + string.Format("{0}", this._selectedRow[display_member]);
                 }
             }
-            // Setting Text raises OnTextChanged, which in run-time mode reopens the popup and
-            // refilters.
+            // The text shown for a row opens no popup and runs no query.
+            _settingText = true;
             base.Text = str;
+            _settingText = false;
         }
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
             // The design-time guard keeps the designer from opening popups and querying data.
-            if (GlobalClass.RunTimeMode){
+            if (GlobalClass.RunTimeMode && !_settingText){
+                // Typed text no longer shows the chosen row, so the row and value are dropped.
+                this._selectedRow = null;
+                this._editValue = null;
                 if (!IsPopupOpen) DoShowPopup();
                 this.UpdateSouce();
             }

@@ -72,7 +72,6 @@ namespace DevExpress.XtraReports.UI
 
         public void LoadLayout(Stream stream)
         {
-            stream.Position = 0;
             _layout = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
         }
     }

@@ -102,8 +102,11 @@ public class ControlTests
             Ui.Pump();
             Assert.True(edit.Focused);
             Assert.Equal("C02|苹果2x", edit.Text);
+            Assert.Null(edit.EditValue);
 
+            edit.CancelPopup();
             edit.EditValue = 7;
+            Assert.False(edit.IsPopupOpen);
             Assert.Equal("C07|梨7", edit.Text);
             Assert.Equal("梨7", edit.SelectedRow["Name"]);
         }
@@ -200,6 +203,14 @@ public class ControlTests
         memoBinding.ReadValue(rec);
         Assert.Equal(7m, t.Rows[0]["Qty"]);
         Assert.Equal("加急", t.Rows[0]["Memo"]);
+
+        TextBox qtyText = new TextBox();
+        VALVINOR.Forms.Binding qtyTextBinding = new VALVINOR.Forms.Binding(qtyText, "Text", source.CurrencyManager, "Qty");
+        qtyTextBinding.WriteValue(rec);
+        Assert.False(qtyTextBinding.GetValueChanged(rec));
+        qtyText.Text = "";
+        qtyTextBinding.ReadValue(rec);
+        Assert.Equal(DBNull.Value, t.Rows[0]["Qty"]);
 
         t.Rows[0]["Qty"] = DBNull.Value;
         qtyBinding.WriteValue(rec);

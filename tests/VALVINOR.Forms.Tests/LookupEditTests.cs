@@ -43,6 +43,7 @@ public class LookupEditTests
             Assert.Equal("B01|苹果汁", edit.Text);
             Assert.Equal(3, PopupCodes(edit).Length);
         }
+        new LookupEdit { DataSource = Ui.Goods(), DisplayMembers = "Name" }.Dispose();
     }
 
     [Fact]

@@ -63,9 +63,9 @@ namespace VALVINOR.Forms.Controls
             
             DataTable ds= this.Properties.DataSource as DataTable;
             if (ds == null) return null;
-            // Works only when DataSource is a DataTable; the value is placed in quotes unescaped,
-            // so quotes in it can break the Select expression.
-            DataRow[] rs = ds.Select(this.Properties.ValueMember+"='"+this.EditValue+"'");
+            // Works only when DataSource is a DataTable; the value is placed in quotes, its own
+            // quotes doubled.
+            DataRow[] rs = ds.Select(this.Properties.ValueMember+"='"+string.Format("{0}", this.EditValue).Replace("'", "''")+"'");
             if (rs.Length > 0) return rs[0];
             return null;
         }
@@ -164,7 +164,7 @@ namespace VALVINOR.Forms.Controls
         {
             DataTable ds = this.DataSource as DataTable;
             if (ds == null) return null;
-            DataRow[] rs = ds.Select(this.ValueMember+"='"+((DevExpress.XtraEditors.BaseEdit)OwnerEdit).EditValue+"'");
+            DataRow[] rs = ds.Select(this.ValueMember+"='"+string.Format("{0}", ((DevExpress.XtraEditors.BaseEdit)OwnerEdit).EditValue).Replace("'", "''")+"'");
             if (rs.Length > 0) return rs[0];
             return null;
         }
