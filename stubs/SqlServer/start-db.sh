@@ -20,6 +20,6 @@ if ! client -e "select 1" >/dev/null 2>&1; then
   for _ in $(seq 1 60); do client -e "select 1" >/dev/null 2>&1 && break; sleep 0.5; done
 fi
 client -e "drop database if exists valvinor; create database valvinor;"
-client valvinor < "$top/002_VALVINORBAL/sql/schema.sql"
+client valvinor < "$top/VALVINOR.BAL/sql/schema.sql"
 client valvinor < "$here/procedures.sql"
 echo "SQL Server stand-in (MariaDB) ready on 127.0.0.1:$port, database valvinor"
