@@ -159,7 +159,7 @@ namespace VALVINOR.BAL
         {
             string strField = ""; string strPara = "";
             List<DbParameter> paras = new List<DbParameter>();
-            foreach (PropertyInfo info in GetSaveProperies())
+            foreach (PropertyInfo info in GetSaveProperties())
             {
                 if (strField.Length > 0)
                 {
@@ -190,7 +190,7 @@ namespace VALVINOR.BAL
         private void InsertByProc(string procName, DBHelper helper, DbTransaction tran)
         {
             List<DbParameter> paras = new List<DbParameter>();
-            foreach (PropertyInfo info in GetSaveProperies())
+            foreach (PropertyInfo info in GetSaveProperties())
             {
                 object val = info.GetValue(this, null);
                 if (val == null)
@@ -242,7 +242,7 @@ namespace VALVINOR.BAL
             string updateStr = "";
             List<DbParameter> paras = new List<DbParameter>();
 
-            foreach (PropertyInfo info in GetSaveProperies())
+            foreach (PropertyInfo info in GetSaveProperties())
             {
                 if (updateStr.Length > 0)
                 {
@@ -265,7 +265,7 @@ namespace VALVINOR.BAL
         {
             List<DbParameter> paras = new List<DbParameter>();
 
-            foreach (PropertyInfo info in GetSaveProperies())
+            foreach (PropertyInfo info in GetSaveProperties())
             {
                 object val = info.GetValue(this, null);
                 if (val == null)
@@ -340,7 +340,7 @@ namespace VALVINOR.BAL
         {
             return DBHelper.Default.StatementFactory.BuildParameterName(name);
         }
-        private PropertyInfo[] GetSaveProperies()
+        private PropertyInfo[] GetSaveProperties()
         {
             List<PropertyInfo> infos = new List<PropertyInfo>();
             foreach (PropertyInfo info in GetType().GetProperties())

@@ -4,7 +4,7 @@ using System.Data;
 using VALVINOR.Common;
 using VALVINOR.Data;
 using System.Data.Common;
-using SysUserBAL = VALVINOR.BAL.Users.SysUser;
+using VALVINOR.BAL.Users;
 
 namespace VALVINOR.BAL
 {
@@ -41,9 +41,9 @@ namespace VALVINOR.BAL
     public override void Insert(object rec, DbTransaction tran)
     {
       DataRow row = GetDataRow(rec);
-      row["CEmpID"]=SysUserBAL.UserID;
+      row["CEmpID"]=SysUser.UserID;
       if(row.Table.Columns.Contains("CEmpName"))
-        row["CEmpName"]=SysUserBAL.UserName;
+        row["CEmpName"]=SysUser.UserName;
       row["CDate"] = DateTime.Now;
       base.Insert(rec, tran);
     }
@@ -52,8 +52,8 @@ namespace VALVINOR.BAL
     {
       DataRow row = GetDataRow(rec);
       if(row.Table.Columns.Contains("MEmpName")) 
-        row["MEmpName"] = SysUserBAL.UserName;
-      row["MEmpID"] = SysUserBAL.UserID;
+        row["MEmpName"] = SysUser.UserName;
+      row["MEmpID"] = SysUser.UserID;
       row["MDate"] = DateTime.Now;
       base.Modify(rec, tran);
     }
@@ -93,7 +93,7 @@ namespace VALVINOR.BAL
       if (IsAudit(rec, tran)) throw new Exception("单据已经被审核，不能重复审核。");
       row["AuditID"] = auditID;
       if(row.Table.Columns.Contains("AuditName")) 
-        row["AuditName"] =SysUserBAL.UserName;
+        row["AuditName"] =SysUser.UserName;
       row["AuditDate"] = date;
       base.Modify(row, tran);
     }
@@ -107,7 +107,7 @@ namespace VALVINOR.BAL
     /// <param name="rec"></param>
     public virtual void Audit(object rec)
     {
-      Audit(rec, SysUserBAL.UserID,DateTime.Now);
+      Audit(rec, SysUser.UserID,DateTime.Now);
     }
     /// <summary>
     /// 审核
@@ -116,7 +116,7 @@ namespace VALVINOR.BAL
     /// <param name="tran"></param>
     public virtual void Audit(object rec, DbTransaction tran)
     {
-      Audit(rec, SysUserBAL.UserID, DateTime.Now, tran);
+      Audit(rec, SysUser.UserID, DateTime.Now, tran);
     }
     /// <summary>
     /// 反审核

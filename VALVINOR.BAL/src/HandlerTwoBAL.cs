@@ -183,10 +183,10 @@ namespace VALVINOR.BAL
         LogWriter.WriteInsertLog(row, Handler.DBHelper, tran);
       //插入子表记录
       
-      foreach (DataRow _chileRow in ItemTable.Rows)
+      foreach (DataRow childRow in ItemTable.Rows)
       {
-        if (_chileRow.RowState == DataRowState.Deleted) continue;
-        this.ItemHandler.InsertRow(_chileRow, tran);
+        if (childRow.RowState == DataRowState.Deleted) continue;
+        this.ItemHandler.InsertRow(childRow, tran);
       }
     }
 
@@ -237,13 +237,13 @@ namespace VALVINOR.BAL
           ItemHandler.DeleteRow(delRow, tran);
       }
       //子表： 2.对于数据库中不存在的记录。
-      foreach (DataRow _chileRow in ItemTable.Rows)
+      foreach (DataRow childRow in ItemTable.Rows)
       {
-        if (_chileRow.RowState == DataRowState.Deleted) continue;
-        if (dbTbl.Select(ItemHandler.KeyFiledName + " = " + Util.FormatParamVal(_chileRow[ItemHandler.KeyFiledName])).Length == 0)
-          ItemHandler.InsertRow(_chileRow, tran);
+        if (childRow.RowState == DataRowState.Deleted) continue;
+        if (dbTbl.Select(ItemHandler.KeyFiledName + " = " + Util.FormatParamVal(childRow[ItemHandler.KeyFiledName])).Length == 0)
+          ItemHandler.InsertRow(childRow, tran);
         else
-          ItemHandler.ModifyRow(_chileRow, tran);
+          ItemHandler.ModifyRow(childRow, tran);
       }
     }
     protected virtual void Regulate(object rec)

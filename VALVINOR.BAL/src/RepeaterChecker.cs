@@ -20,7 +20,7 @@ namespace VALVINOR.BAL
         public string FieldName { get => _fieldName; set => _fieldName = value; }
         public object KeyValue { get => _keyValue; set => _keyValue = value; }
 
-        System.Threading.Thread th1;
+        System.Threading.Thread checkThread;
         public RepeaterChecker(string caption, Control c, IBAL bal,string fieldName)
         {
             Control = c;
@@ -43,10 +43,10 @@ namespace VALVINOR.BAL
             {
                 // Aborts any earlier check still running so that only the latest leave event takes
                 // effect.
-                if (th1 != null)
-                    th1.Abort();
-                th1 = new System.Threading.Thread(new System.Threading.ThreadStart(invoke));
-                th1.Start();
+                if (checkThread != null)
+                    checkThread.Abort();
+                checkThread = new System.Threading.Thread(new System.Threading.ThreadStart(invoke));
+                checkThread.Start();
             }
             catch (Exception )
             {

@@ -83,10 +83,10 @@ namespace VALVINOR.BAL.NOSetting
         /// </summary>
         public string CreateNO(Dictionary<string ,object> refValues,DateTime date,DBHelper helper)
         {
-            string str = string.Empty;
-            string str1 = string.Empty;
+            string prefix = string.Empty;
+            string suffix = string.Empty;
             StringBuilder builder = new StringBuilder();
-            NumberNO item = null;
+            NumberNO numberNO = null;
             for (int i = 0; i < Values.Count; i++)
             {
                 if (Values[i] is CharNO)
@@ -101,9 +101,9 @@ namespace VALVINOR.BAL.NOSetting
                 {
                     // The text built so far becomes the prefix and the builder is cleared to
                     // collect the suffix; if there is a second NumberNO, only the last one counts.
-                    str = builder.ToString();
+                    prefix = builder.ToString();
                     builder.Remove(0, builder.Length);
-                    item = Values[i] as NumberNO;
+                    numberNO = Values[i] as NumberNO;
                 }
                 else if (Values[i] is RelateNO)
                 {
@@ -111,14 +111,14 @@ namespace VALVINOR.BAL.NOSetting
                 }
             }
             // With no sequence part the result is simply the joined fixed parts.
-            if (item == null)
+            if (numberNO == null)
                 return builder.ToString();
             else
             {
-                str1 = builder.ToString();
+                suffix = builder.ToString();
                 // Example: parts "PO", date "20240105" and a 4-digit sequence give prefix
                 // "PO20240105" and an empty suffix; the sequence search matches "PO20240105____%".
-                return str + item.CreateNO(str, str1,helper) + str1;
+                return prefix + numberNO.CreateNO(prefix, suffix,helper) + suffix;
             }
         }
         /// <summary>
@@ -127,10 +127,10 @@ namespace VALVINOR.BAL.NOSetting
         /// </summary>
         public string CreateNO(Dictionary<string, object> refValues, DateTime date, DBHelper helper, DbTransaction tran)
         {
-            string str = string.Empty;
-            string str1 = string.Empty;
+            string prefix = string.Empty;
+            string suffix = string.Empty;
             StringBuilder builder = new StringBuilder();
-            NumberNO item = null;
+            NumberNO numberNO = null;
             for (int i = 0; i < Values.Count; i++)
             {
                 if (Values[i] is CharNO)
@@ -143,21 +143,21 @@ namespace VALVINOR.BAL.NOSetting
                 }
                 else if (Values[i] is NumberNO)
                 {
-                    str = builder.ToString();
+                    prefix = builder.ToString();
                     builder.Remove(0, builder.Length);
-                    item = Values[i] as NumberNO;
+                    numberNO = Values[i] as NumberNO;
                 }
                 else if (Values[i] is RelateNO)
                 {
                     builder.Append(((RelateNO)Values[i]).CreateNO(refValues, helper, tran));
                 }
             }
-            if (item == null)
+            if (numberNO == null)
                 return builder.ToString();
             else
             {
-                str1 = builder.ToString();
-                return str + item.CreateNO(str, str1, helper,tran) + str1;
+                suffix = builder.ToString();
+                return prefix + numberNO.CreateNO(prefix, suffix, helper,tran) + suffix;
             }
         }
 

@@ -9,10 +9,10 @@ namespace VALVINOR.BAL.NOSetting
     {
         protected override TableHandler CreateTableHandler()
         {
-            TableHandler helper = new TableHandler("Sys_NoConfig", "Name", DBHelper.Default);
+            TableHandler handler = new TableHandler("Sys_NoConfig", "Name", DBHelper.Default);
             // IsAuto is switched off so that Name is supplied by the caller rather than generated.
-            helper.IsAuto = false;
-            return helper;
+            handler.IsAuto = false;
+            return handler;
         }
         
     }

@@ -41,14 +41,14 @@ namespace VALVINOR.BAL.NOSetting
             set { _tableName = value; }
         }
 
-        private string _dislpayField;
+        private string _displayField;
         /// <summary>
         /// 参考表中要显示的列
         /// </summary>
         public string DisplayField
         {
-            get { return _dislpayField; }
-            set { _dislpayField = value; }
+            get { return _displayField; }
+            set { _displayField = value; }
         }
 
         private string _startNO;
@@ -76,17 +76,17 @@ namespace VALVINOR.BAL.NOSetting
         /// <param name="rightStr">右边的字符，上一次创建的编码的右边字符，以确定此编码创建的范围</param>
         public string CreateNO(string leftStr, string rightStr, DBHelper helper)
         {
-            string str = string.Empty;
+            string digits = string.Empty;
             // One '_' per digit, so the LIKE pattern matches exactly Length characters between
             // prefix and suffix; for example Length 4 gives "____".
-            while (str.Length < this.Length)
+            while (digits.Length < this.Length)
             {
-                str += "_";
+                digits += "_";
             }
             string strSql = "select max({0}) from {1} where {0} like '{2}{3}{4}%'";
             // The table and column names are inserted directly into the SQL and must come only
             // from the stored settings.
-            string sql = string.Format(strSql, DisplayField, TableName, EscapeSql(leftStr), str, EscapeSql(rightStr));
+            string sql = string.Format(strSql, DisplayField, TableName, EscapeSql(leftStr), digits, EscapeSql(rightStr));
             string maxNo = helper.ExecuteScalar(sql) as string;
             // Returns StarNO unchanged when no match exists, so StarNO should already have Length
             // characters.
@@ -101,9 +101,9 @@ namespace VALVINOR.BAL.NOSetting
 
                 // Takes the sequence digits that follow the prefix, for example "0007" from
                 // "PO202401050007", and passes them to Util.StrIdentity.
-                str = maxNo.Substring(leftStr.Length, this.Length);
-                str = Util.StrIdentity(str);
-                return str;
+                digits = maxNo.Substring(leftStr.Length, this.Length);
+                digits = Util.StrIdentity(digits);
+                return digits;
             }
         }
 
@@ -113,13 +113,13 @@ namespace VALVINOR.BAL.NOSetting
         /// </summary>
         public string CreateNO(string leftStr, string rightStr, DBHelper helper, DbTransaction tran)
         {
-            string str = string.Empty;
-            while (str.Length < this.Length)
+            string digits = string.Empty;
+            while (digits.Length < this.Length)
             {
-                str += "_";
+                digits += "_";
             }
             string strSql = "select max({0}) from {1} where {0} like '{2}{3}{4}%'";
-            string sql = string.Format(strSql, DisplayField, TableName, EscapeSql(leftStr), str, EscapeSql(rightStr));
+            string sql = string.Format(strSql, DisplayField, TableName, EscapeSql(leftStr), digits, EscapeSql(rightStr));
             string maxNo = helper.ExecuteScalar(sql,tran) as string;
             if (string.IsNullOrEmpty(maxNo))
                 return _startNO;
@@ -128,9 +128,9 @@ namespace VALVINOR.BAL.NOSetting
                 if (maxNo.Length > leftStr.Length + this.Length + rightStr.Length)
                     maxNo = maxNo.Substring(0, leftStr.Length + this.Length + rightStr.Length);
 
-                str = maxNo.Substring(leftStr.Length, this.Length);
-                str = Util.StrIdentity(str);
-                return str;
+                digits = maxNo.Substring(leftStr.Length, this.Length);
+                digits = Util.StrIdentity(digits);
+                return digits;
             }
         }
         /// <summary>

@@ -51,20 +51,19 @@ namespace VALVINOR.BAL.Users
                 {
                     // The scope text is a run of <key:value> or <key|value> groups, e.g.
                     // "<A:1><B|2>" gives A=1 and B=2.
-                    string[] strArray = scopes.Split(new char[] { '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
-                    for (int i = 0; i < strArray.Length; i++)
+                    string[] groups = scopes.Split(new char[] { '<', '>' }, StringSplitOptions.RemoveEmptyEntries);
+                    for (int i = 0; i < groups.Length; i++)
                     {
-                        string str = strArray[i];
-                        string[] strArray2 = str.Split(new char[] { ':', '|' });
+                        string[] pair = groups[i].Split(new char[] { ':', '|' });
                         // When a key repeats, the last value read wins instead of Add throwing on
                         // the duplicate.
-                        if (this.Scopes.ContainsKey(strArray2[0]))
+                        if (this.Scopes.ContainsKey(pair[0]))
                         {
-                            this.Scopes[strArray2[0]] = strArray2[1];
+                            this.Scopes[pair[0]] = pair[1];
                         }
                         else
                         {
-                            this.Scopes.Add(strArray2[0], strArray2[1]);
+                            this.Scopes.Add(pair[0], pair[1]);
                         }
                     }
                 }
@@ -169,8 +168,7 @@ namespace VALVINOR.BAL.Users
         {
             // 0xff sets every one of the six right bits (the two high bits are ignored), so this
             // grants every right with no scopes.
-            Power power = new Power(string.Empty, string.Empty, 0xff, string.Empty);
-            return power;
+            return new Power(string.Empty, string.Empty, 0xff, string.Empty);
         }
 
         /// <summary>
@@ -181,32 +179,32 @@ namespace VALVINOR.BAL.Users
         {
             // This is the inverse of the bit decoding in the constructor; a value taken from
             // ToByte and passed back in gives the same six flags.
-            byte num = 0;
+            byte powerInt = 0;
             if (this._Execute)
             {
-                num = (byte)(num | 1);
+                powerInt = (byte)(powerInt | 1);
             }
             if (this._Add)
             {
-                num = (byte)(num | 2);
+                powerInt = (byte)(powerInt | 2);
             }
             if (this._Edit)
             {
-                num = (byte)(num | 4);
+                powerInt = (byte)(powerInt | 4);
             }
             if (this._delete)
             {
-                num = (byte)(num | 8);
+                powerInt = (byte)(powerInt | 8);
             }
             if (this._audit)
             {
-                num = (byte)(num | 0x10);
+                powerInt = (byte)(powerInt | 0x10);
             }
             if (this._unAudit)
             {
-                num = (byte)(num | 0x20);
+                powerInt = (byte)(powerInt | 0x20);
             }
-            return num;
+            return powerInt;
         }
     }
 }
