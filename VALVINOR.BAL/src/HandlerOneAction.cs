@@ -52,8 +52,7 @@ namespace VALVINOR.BAL
           Handler.DBHelper.ExecuteNonQuery(delSql);
           break;
         case "GetDataTable":
-          string where = (string)jsonVal;
-          DataTable tbl = GetDataTable(where) as DataTable;
+          DataTable tbl = GetDataTable(jsonVal) as DataTable;
           string dtjson = JsonConvert.SerializeObject(tbl, new DataTableConverter());
           return dtjson;
         case "Insert":
@@ -68,10 +67,10 @@ namespace VALVINOR.BAL
             this.Insert(rowAboutTryInsert);
           break;
         case "IsRepeat":
-          JObject jArray = (JObject)JsonConvert.DeserializeObject(jsonVal);
-          object key = jArray["key"];
-          string columnName = jArray["name"].ToString() ;
-          object value = jArray["value"];
+          JObject o = (JObject)JsonConvert.DeserializeObject(jsonVal);
+          object key = o["key"];
+          string columnName = o["name"].ToString() ;
+          object value = o["value"];
           if (IsRepeat(key, columnName, value))
             return "1";
           return "0";
@@ -98,8 +97,7 @@ namespace VALVINOR.BAL
     /// <returns></returns>
     protected virtual DataRow GetRowFormJson(string jsonVal)
     {
-      string strJson = (string)jsonVal;
-      DataTable dt = (DataTable)JsonConvert.DeserializeObject(strJson, typeof(DataTable), new DataTableConverter());
+      DataTable dt = (DataTable)JsonConvert.DeserializeObject(jsonVal, typeof(DataTable), new DataTableConverter());
       return dt.Rows.Count > 0 ? dt.Rows[0] : null;
     }
 

@@ -83,8 +83,7 @@ namespace VALVINOR.BAL
 
         private string GetDataTableJson(string jsonVal)
         {
-            string where = jsonVal;
-            DataTable resultTable = GetDataTable(where) as DataTable;
+            DataTable resultTable = GetDataTable(jsonVal) as DataTable;
             string json = JsonConvert.SerializeObject(resultTable, new DataTableConverter());
             return json;
         }
@@ -93,11 +92,9 @@ namespace VALVINOR.BAL
         {
             JObject o = (JObject)JsonConvert.DeserializeObject(jsonVal);
             string itemJson = o["items"].ToString();
-            string jsonRec = o["rec"].ToString();
 
             DataRow row = GetRowFormJson(jsonVal);
-            string json = itemJson;
-            ItemTable = JsonConvert.DeserializeObject(json, typeof(DataTable), new DataTableConverter()) as DataTable;
+            ItemTable = JsonConvert.DeserializeObject(itemJson, typeof(DataTable), new DataTableConverter()) as DataTable;
 
             Insert(row);
             return string.Empty;
@@ -122,7 +119,7 @@ namespace VALVINOR.BAL
 
         private string GetNewItemJson()
         {
-            DataRow row = GetNewItem() as DataRow;
+            DataRow row = GetNewItem();
             DataTable table = row.Table.Clone();
             table.LoadDataRow(row.ItemArray, true);
             
@@ -133,9 +130,8 @@ namespace VALVINOR.BAL
         {
             JObject o = (JObject)JsonConvert.DeserializeObject(jsonVal);
             string itemsJson = o["items"].ToString();
-            string json = itemsJson;
             this.ItemTable = (DataTable)JsonConvert.DeserializeObject(
-                json, typeof(DataTable), new DataTableConverter());
+                itemsJson, typeof(DataTable), new DataTableConverter());
 
             string jsonRec = o["rec"].ToString();
             DataTable recTable = JsonConvert.DeserializeObject(jsonRec, typeof(DataTable), new DataTableConverter()) as DataTable;
@@ -165,8 +161,7 @@ namespace VALVINOR.BAL
 
         private string GetItemTableJson(string jsonVal)
         {
-            string where = jsonVal;
-            DataTable resultTable = GetItemTable(where) as DataTable;
+            DataTable resultTable = GetItemTable(jsonVal) as DataTable;
             string json = JsonConvert.SerializeObject(resultTable, new DataTableConverter());
             return json;
         }
@@ -181,8 +176,7 @@ namespace VALVINOR.BAL
             if (string.IsNullOrEmpty(itemJson)) this.ItemTable = null; 
             else
             { 
-                string json = itemJson;
-                ItemTable = (DataTable)JsonConvert.DeserializeObject(json, typeof(DataTable), new DataTableConverter());                
+                ItemTable = (DataTable)JsonConvert.DeserializeObject(itemJson, typeof(DataTable), new DataTableConverter());                
             }
 
             string jsonRec = o["rec"].ToString();
@@ -192,8 +186,7 @@ namespace VALVINOR.BAL
 
         private string GetCountJson(string jsonVal)
         {
-            string where = jsonVal;
-            return this.GetCount(where).ToString();
+            return this.GetCount(jsonVal).ToString();
         }
 
         private string GetPageDataTable(string jsonVal)
@@ -210,8 +203,7 @@ namespace VALVINOR.BAL
 
         private string GetSumTableJson(string jsonVal)
         {
-            string where = jsonVal;
-            DataTable resultTable = GetSumTable(where);
+            DataTable resultTable = GetSumTable(jsonVal);
             return JsonConvert.SerializeObject(resultTable, new DataTableConverter  ());            
         }
 
