@@ -5,12 +5,12 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build stubs/WuliaoServer -v q -nologo >/dev/null
-dotnet build 001_part -v q -nologo >/dev/null
+dotnet build ElectronicScale -v q -nologo >/dev/null
 port=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 mono stubs/WuliaoServer/bin/Debug/net48/WuliaoServer.exe "$port" stubs/WuliaoServer/seed.json &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
-out=001_part/bin/Debug/net48
+out=ElectronicScale/bin/Debug/net48
 python3 - "$out/config.json" "$port" <<'PY'
 import json, os, sys
 path, port = sys.argv[1], sys.argv[2]
