@@ -14,18 +14,18 @@ public class ButtonStyle
 	/// narrowed by 10 px instead of 2.
 	/// </summary>
 	public static void Draw(Rectangle rectangle,Graphics g,int _radius,bool cusp,Color begin_color,Color end_color) {
-		int num = 2;
+		int narrowBy = 2;
 		g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 		LinearGradientBrush brush = new LinearGradientBrush(rectangle, begin_color, end_color, LinearGradientMode.Vertical);
 		if (cusp) {
-			num = 10;
-			PointF tf = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 10));
-			PointF tf2 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 30));
-			PointF tf3 = new PointF((float)rectangle.Width, (float)(rectangle.Y + 20));
-			PointF[] points = new PointF[] { tf, tf2, tf3 };
+			narrowBy = 10;
+			PointF top = new PointF(rectangle.Width - 12, rectangle.Y + 10);
+			PointF bottom = new PointF(rectangle.Width - 12, rectangle.Y + 30);
+			PointF tip = new PointF(rectangle.Width, rectangle.Y + 20);
+			PointF[] points = new PointF[] { top, bottom, tip };
 			g.FillPolygon(brush, points);
 		}
-		using (GraphicsPath path = DrawRoundRect(rectangle.X, rectangle.Y, rectangle.Width - num, rectangle.Height - 1, _radius))
+		using (GraphicsPath path = DrawRoundRect(rectangle.X, rectangle.Y, rectangle.Width - narrowBy, rectangle.Height - 1, _radius))
 			g.FillPath(brush, path);
 		brush.Dispose();
 		
@@ -36,13 +36,13 @@ public class ButtonStyle
 	/// </summary>
 	public static GraphicsPath DrawRoundRect(int x, int y, int width, int height,int radius)
 	{
-		GraphicsPath GetRoundRectPath = new GraphicsPath();
-		GetRoundRectPath.AddArc(x, y, radius, radius, 180, 90.0F);
-		GetRoundRectPath.AddArc(width - radius, y, radius, radius, 270, 90.0F);
-		GetRoundRectPath.AddArc(width - radius, height - radius, radius, radius, 0, 90.0F);
-		GetRoundRectPath.AddArc(x, height - radius, radius, radius, 90, 90.0F);
-		GetRoundRectPath.CloseAllFigures();
-		return GetRoundRectPath;
+		GraphicsPath path = new GraphicsPath();
+		path.AddArc(x, y, radius, radius, 180, 90.0F);
+		path.AddArc(width - radius, y, radius, radius, 270, 90.0F);
+		path.AddArc(width - radius, height - radius, radius, radius, 0, 90.0F);
+		path.AddArc(x, height - radius, radius, radius, 90, 90.0F);
+		path.CloseAllFigures();
+		return path;
 	}
 }
 }

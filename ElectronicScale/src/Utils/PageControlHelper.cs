@@ -65,35 +65,35 @@ public  class PageControlHelper
 
     public void LoadControl()
     {
-        int stratrIndex = GetStratrIndex();// 坐标开始的按钮
+        int startIndex = GetStartIndex();// 坐标开始的按钮
         int X = Marin;// 第一个按钮的坐标
         int Y = Marin;
         Parent.Controls.Clear();
         // Slots per row: each button takes Width + Pad and the last needs no trailing Pad, hence
         // the + Pad. E.g. width 300, Marin 5, Pad 1, buttons 58 wide gives (300 - 5 + 1) / 59 = 5.
-        int intx = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
-        int inty = (Parent.Height - Marin + Pad) / (BtnSize.Height + Pad); // 一列显示多少个按钮
-        Panel pal = new Panel();
-        pal.Dock = DockStyle.Fill;
+        int perRow = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
+        int perColumn = (Parent.Height - Marin + Pad) / (BtnSize.Height + Pad); // 一列显示多少个按钮
+        Panel panel = new Panel();
+        panel.Dock = DockStyle.Fill;
         
         // On every page but the first, a previous button takes the first slot. Items continue in
         // the next slot along the fill direction, or along the other axis when only one slot fits
         // in that direction.
-        if (stratrIndex > 0) // 有上一页按钮
+        if (startIndex > 0) // 有上一页按钮
         {
             Control btn = GetPrePage();
             btn.Location = new Point(X, Y);
-            pal.Controls.Add(btn);
+            panel.Controls.Add(btn);
             if (FirstLeft)
             { // 先左手排顺序
-                if (inty == 1)
+                if (perColumn == 1)
                     X += (BtnSize.Width + Pad);
                 else
                     Y += (BtnSize.Height + Pad);
             }
             else
             { // 先右手排顺序
-                if (intx == 1)
+                if (perRow == 1)
                     Y += (BtnSize.Height + Pad);
                 else
                     X += (BtnSize.Width + Pad);
@@ -107,11 +107,11 @@ public  class PageControlHelper
         // index on are placed, until the panel is full.
         foreach (var item in Values)
         {
-            if (i >= stratrIndex && !upperLimit)
+            if (i >= startIndex && !upperLimit)
             {
                 // Ends as the index of the last placed item, which is then stored so that the
                 // next page starts after it.
-                stratrIndex = i;
+                startIndex = i;
                 Control control = GetControl(item);
                 control.Location = new Point(X, Y);
                 control.Size = BtnSize;
@@ -119,7 +119,7 @@ public  class PageControlHelper
                 {
                     control.Enabled = false;
                 }
-                pal.Controls.Add(control);
+                panel.Controls.Add(control);
                 lastBtn = control;
                 // Steps to the next slot and wraps to a new column or row at the edge; when the
                 // wrapped slot is also past the edge, placement stops.
@@ -157,9 +157,9 @@ public  class PageControlHelper
         // was placed, so lastBtn is set. The next button tries the slot after lastBtn in its row
         // (its column with FirstLeft), then the start of the next one, and otherwise takes
         // lastBtn's slot and removes it.
-        if (stratrIndex + 1 < i) // 有下一页按钮
+        if (startIndex + 1 < i) // 有下一页按钮
         {
-            btnNext = GetNexPage();
+            btnNext = GetNextPage();
             if (FirstLeft)
             { // 先左手排顺序
                 if (lastBtn.Top + lastBtn.Height + Pad + btnNext.Height <= Parent.Height)
@@ -172,8 +172,8 @@ public  class PageControlHelper
                 }
                 else
                 { // 都不行就 替换最后一个
-                    stratrIndex--;
-                    pal.Controls.Remove(lastBtn);
+                    startIndex--;
+                    panel.Controls.Remove(lastBtn);
                     btnNext.Location = lastBtn.Location;
                 }
             }
@@ -189,8 +189,8 @@ public  class PageControlHelper
                 }
                 else
                 { // 都不行就 替换最后一个
-                    stratrIndex--;
-                    pal.Controls.Remove(lastBtn);
+                    startIndex--;
+                    panel.Controls.Remove(lastBtn);
                     btnNext.Location = lastBtn.Location;
                 }
             }
@@ -198,15 +198,15 @@ public  class PageControlHelper
             // redrawing at a new size updates the next page's start.
             if (Page == listIndex.Count)
             {
-                listIndex.Add(stratrIndex);
+                listIndex.Add(startIndex);
             }
             else
             {
-                listIndex[Page] = stratrIndex;
+                listIndex[Page] = startIndex;
             }
-            pal.Controls.Add(btnNext);
+            panel.Controls.Add(btnNext);
         }
-        Parent.Controls.Add(pal);
+        Parent.Controls.Add(panel);
     }
     /// <summary>
     /// 設定画面高度
@@ -224,7 +224,7 @@ public  class PageControlHelper
     /// 開始控件的index
     /// </summary>
     /// <returns></returns>
-    private int GetStratrIndex()
+    private int GetStartIndex()
     {
         // Page must stay within 0..listIndex.Count; a higher Page without first visiting the
         // earlier pages throws ArgumentOutOfRangeException.
@@ -242,8 +242,8 @@ public  class PageControlHelper
             btn = OnCreatePrePage(null);
         if (btn == null)
         {
-            int intx = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
-            btn = new PageImgButton(intx > 1 ? Resources.arrow_left : Resources.arrow_up);
+            int perRow = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
+            btn = new PageImgButton(perRow > 1 ? Resources.arrow_left : Resources.arrow_up);
             btn.Size = BtnSize;
             
         }
@@ -266,15 +266,15 @@ public  class PageControlHelper
         return control;
     }
     // 下一页的控件
-    private Control GetNexPage()
+    private Control GetNextPage()
     {
         Control btn = null;
         if (OnCreateNextPage != null)
             btn = OnCreateNextPage(null);
         if (btn == null)
         {
-            int intx = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
-            btn = new PageImgButton(intx > 1 ? Resources.arrow_right : Resources.arrow_down);
+            int perRow = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
+            btn = new PageImgButton(perRow > 1 ? Resources.arrow_right : Resources.arrow_down);
             btn.Size = BtnSize;
             
         }
