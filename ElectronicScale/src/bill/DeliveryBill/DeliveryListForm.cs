@@ -58,8 +58,8 @@ namespace 电子秤.bill.DeliveryBill
                 string do_date = String.Format("{0:yyyy-MM-dd}",dateTimePickerHead.Value);
                 
                 string house_id = string.Format("{0}",Config.GetConfig("house_id"));
-                电子秤.bal.DeliveryBill bll = new 电子秤.bal.DeliveryBill();
-                JArray data = bll.deliverstockSelect(do_date,house_id);
+                电子秤.bal.DeliveryBill deliveryBill = new 电子秤.bal.DeliveryBill();
+                JArray data = deliveryBill.deliverstockSelect(do_date,house_id);
                 // A null result is turned into an empty list, so the bill panel is cleared rather
                 // than left showing the previous day.
                 if (data == null) data = new JArray();
@@ -112,8 +112,8 @@ namespace 电子秤.bill.DeliveryBill
             try
             {
                 string id = string.Format("{0}", value["id"]);
-                电子秤.bal.DeliveryBill bll = new 电子秤.bal.DeliveryBill();
-                JObject data = bll.SelectDetails(id);
+                电子秤.bal.DeliveryBill deliveryBill = new 电子秤.bal.DeliveryBill();
+                JObject data = deliveryBill.SelectDetails(id);
                 // A missing response leaves the header labels with empty values and the detail
                 // list empty, instead of throwing.
                 if (data == null) data = new JObject();
@@ -429,13 +429,12 @@ namespace 电子秤.bill.DeliveryBill
             return size;
         }
         //获取总页数
-        private int getPageCount(int size, int pageSize)
+        private int getPageCount(int count, int pageSize)
         {
-            // The first argument is the row count. This is a ceiling division: 65 rows at 16 per
-            // page gives 4 full pages plus 1, so 5.
-            int pageCount = size / pageSize;
+            // This is a ceiling division: 65 rows at 16 per page gives 4 full pages plus 1, so 5.
+            int pageCount = count / pageSize;
 
-            if ((size % pageSize) != 0) pageCount++;
+            if ((count % pageSize) != 0) pageCount++;
 
             // An empty list still reports one page, so the label reads 1/1.
             if (pageCount == 0) pageCount = 1;
@@ -523,8 +522,8 @@ namespace 电子秤.bill.DeliveryBill
                 //初始化采购单价和库存数量
                 decimal sto_amount = 0;
                 decimal price = 0;
-                电子秤.bal.DeliveryBill purBill = new 电子秤.bal.DeliveryBill();
-                JObject lastPrice = purBill.GetLastShippingPrice(in_house_id, in_house, mat_id
+                电子秤.bal.DeliveryBill deliveryBill = new 电子秤.bal.DeliveryBill();
+                JObject lastPrice = deliveryBill.GetLastShippingPrice(in_house_id, in_house, mat_id
                     , out_house_id, out_house);
                 if (lastPrice == null) lastPrice = new JObject();
                 // The price stays 0 when the service returns nothing or an empty object.
@@ -572,10 +571,10 @@ namespace 电子秤.bill.DeliveryBill
                     item["bill_id"] = string.Format("{0}", bill["id"]);
                     item["is_check"] = 1;//是否参与计算
                     item["is_checked"] = true;//列表是否显示选中
-                    item["mat_type_name"] = string.Format("{0}", addListItems.SelectValue["type_name"]); ;
-                    item["material_id"] = string.Format("{0}", addListItems.SelectValue["id"]); ;
-                    item["material_name"] = string.Format("{0}", addListItems.SelectValue["name"]); ;
-                    item["material_no"] = string.Format("{0}", addListItems.SelectValue["no"]); ;
+                    item["mat_type_name"] = string.Format("{0}", addListItems.SelectValue["type_name"]);
+                    item["material_id"] = string.Format("{0}", addListItems.SelectValue["id"]);
+                    item["material_name"] = string.Format("{0}", addListItems.SelectValue["name"]);
+                    item["material_no"] = string.Format("{0}", addListItems.SelectValue["no"]);
                     item["apply_amount"] = 0;//申请数量
                     item["discount"] = 0;
                     item["sort"] = 0;
@@ -584,7 +583,7 @@ namespace 电子秤.bill.DeliveryBill
                     // AddListForm.
                     oldPrice["sto_price"] = price;
                     item["oldPrice"] = oldPrice;
-                    string result = purBill.saveItem(item);
+                    deliveryBill.saveItem(item);
                     JObject par = new JObject();
                     par["id"] = string.Format("{0}", this.bill["id"]);
                     // The bill is reloaded from the server so the new line appears with its stored
