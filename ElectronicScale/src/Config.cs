@@ -16,8 +16,7 @@ namespace 电子秤
             JObject jsonConfig = null;
             try
             {
-                string DirName = Application.StartupPath;
-                string path = DirName + "/" + configFile;
+                string path = Application.StartupPath + "/" + configFile;
                 string contents = File.ReadAllText(path, System.Text.Encoding.UTF8);
                 if (contents == null)
                     jsonConfig = new JObject();

@@ -31,8 +31,7 @@ namespace 电子秤
         public static JObject PostJsonData(string url, string data)
         {
             string retjson =  PostUrl(webSite+url   , data);
-            var retJobj = (JObject)JsonConvert.DeserializeObject(retjson);
-            return retJobj;
+            return (JObject)JsonConvert.DeserializeObject(retjson);
         }
 
 
@@ -42,8 +41,7 @@ namespace 电子秤
 
             byte[] byteArray = Encoding.UTF8.GetBytes(postDataStr);
             var request = WebRequest.Create(url) as HttpWebRequest;
-            CookieContainer cookieContainer = new CookieContainer();
-            request.CookieContainer = cookieContainer;
+            request.CookieContainer = new CookieContainer();
             request.AllowAutoRedirect = true;
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";

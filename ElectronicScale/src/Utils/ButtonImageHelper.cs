@@ -62,8 +62,7 @@ public class ButtonImageHelper
 		int h = rect.Height - 4;
 		RectangleF textPos = new RectangleF(new PointF(x, y), new SizeF(w, h));
 		
-		Image image = img;
-		g.DrawImage(image, new Rectangle( 1, 1, rect.Width - 2, rect.Height - 2));
+		g.DrawImage(img, new Rectangle( 1, 1, rect.Width - 2, rect.Height - 2));
 		
 		StringFormat format = new StringFormat();
 		format.Alignment = StringAlignment.Center;

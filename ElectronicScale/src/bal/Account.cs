@@ -110,7 +110,7 @@ namespace 电子秤.bal
             reqdata["type"] = "house";
             reqdata["pageNo"] = "1";
             reqdata["pageSize"] = "9000";
-            Log.Write(string.Format("销售数据门店"));
+            Log.Write("销售数据门店");
             if (deptType == "区域")
             {
                 reqdata["type"] = "area";
@@ -179,7 +179,7 @@ namespace 电子秤.bal
             reqdata["person"] = person.ToString();
             reqdata["money"] = money.ToString();
             reqdata["discount_money"] = discount_money.ToString();
-            reqdata["type"] = DeptType.ToString();
+            reqdata["type"] = DeptType;
             JArray itemsTables = (JArray)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(itemTable, new Newtonsoft.Json.Converters.DataTableConverter()), typeof(JArray));
             reqdata["details"] = itemsTables; 
        
@@ -189,7 +189,7 @@ namespace 电子秤.bal
                 string err = "";
                 if (result["msg"].ToString() == "参数缺失,参数名：mac_id")
                 {
-                    err = string.Format("终端ID缺失，请前往物料管家，部门里补充终端ID！");
+                    err = "终端ID缺失，请前往物料管家，部门里补充终端ID！";
                 }
                 else
                 {
@@ -220,8 +220,7 @@ namespace 电子秤.bal
             }
             else
             {
-                string err = result["msg"].ToString();
-                throw new ApplicationException(err);
+                throw new ApplicationException(result["msg"].ToString());
             }
         }
         /// <summary>
@@ -254,8 +253,7 @@ namespace 电子秤.bal
             {
                 System.Windows.Forms.MessageBox.Show("获取信息失败" + result["msg"].ToString());
             }
-            string version = string.Format("{0}", result["val"]);
-            return version;
+            return string.Format("{0}", result["val"]);
 
         }
     }

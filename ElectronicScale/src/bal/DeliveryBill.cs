@@ -31,8 +31,7 @@ namespace 电子秤.bal
                 throw new ApplicationException(result["msg"].ToString());
             }
         
-              JArray vals = result["val"]["vals"] as JArray;
-            return vals;
+            return result["val"]["vals"] as JArray;
         }
         public JObject SelectDetails(string id)
         {
@@ -48,8 +47,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
       
         public JObject QueryAccepting(string id)
@@ -66,8 +64,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
 
         public JObject GetLastShippingPrice(string house_id, string house_name, string material_id,
@@ -88,8 +85,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
         public string deliverstockUpdata(JObject item)
         {

@@ -36,9 +36,7 @@ namespace 电子秤.bal
                 }
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JArray vals = result["val"]["vals"] as JArray;
-           
-            return vals;
+            return result["val"]["vals"] as JArray;
         }
 
         /// <summary>
@@ -57,8 +55,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
         /// <summary>
         /// 获取销售单零售价
@@ -86,8 +83,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
         
         //保存出库单

@@ -33,9 +33,7 @@ namespace 电子秤.bal
                 }
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JArray vals = result["val"]["vals"] as JArray;
-
-            return vals;
+            return result["val"]["vals"] as JArray;
         }
         public JObject SelectDetails(string id)
         {
@@ -51,8 +49,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
         public JObject QueryInStockAndDeliveryId(string bill_id)
         {
@@ -68,8 +65,7 @@ namespace 电子秤.bal
             {
                 throw new ApplicationException(result["msg"].ToString());
             }
-            JObject vals = result["val"] as JObject;
-            return vals;
+            return result["val"] as JObject;
         }
 
         public string NewconfirmItem(JObject item)
