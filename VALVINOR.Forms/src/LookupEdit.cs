@@ -255,7 +255,7 @@ namespace VALVINOR.Forms
         /// <summary>
         /// 源数据过滤语句
         /// </summary>
-        string sourFilter="";
+        string sourceFilter="";
         /// <summary>
         /// True only while SetText writes Text. OnTextChanged checks it so that writing the display
         /// text does not reopen the popup or refilter.
@@ -273,7 +273,7 @@ namespace VALVINOR.Forms
             {
                 var dt = GetDataTableFromDataSource(bindingSource.DataSource);
                 if (dt != null)
-                    dt.DefaultView.RowFilter = sourFilter ;
+                    dt.DefaultView.RowFilter = sourceFilter ;
                 return bindingSource.DataSource;
             }
             set
@@ -386,16 +386,15 @@ namespace VALVINOR.Forms
             var row = DataManager.Current as DataRowView;
             if (row != null)
             {
-                var s = "";
-                var ms = DisplayMembers.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < ms.Length; i++)
+                var text = "";
+                var members = DisplayMembers.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < members.Length; i++)
                 {
-                    var m = ms[i];
-                    if (s.Length > 0)
-                        s += _separator;
-                    s += string.Format("{0}", row[m]);
+                    if (text.Length > 0)
+                        text += _separator;
+                    text += string.Format("{0}", row[members[i]]);
                 }
-                return s;
+                return text;
             }
 
             return "";
@@ -422,8 +421,8 @@ namespace VALVINOR.Forms
             var filter = "";
             // The base filter is written first with no parentheses, and the field clauses are then
             // joined to it with "or".
-            if(!string.IsNullOrEmpty(sourFilter))
-                filter += sourFilter;
+            if(!string.IsNullOrEmpty(sourceFilter))
+                filter += sourceFilter;
             if (string.IsNullOrEmpty(_filterColumns))
             {
                 // This reads the backing field, not the DropdownDisplayFields property, so the
@@ -456,14 +455,13 @@ namespace VALVINOR.Forms
         private string GetSqlcheck(string sText)
         {
             //目的是避免注入 
-            string aa = "-|;|,|/|(|)|[|]|}|{|%|@|*|!|'";
+            string unsafeChars = "-|;|,|/|(|)|[|]|}|{|%|@|*|!|'";
             // Each listed character is removed from the text before it goes into the LIKE pattern.
             // For example, "a'b%" becomes "ab".
-            string[] bb = aa.Split('|');
-            for (int i = 0; i < bb.Length; i++)
+            string[] chars = unsafeChars.Split('|');
+            for (int i = 0; i < chars.Length; i++)
             {
-                string cc = bb[i];
-                sText = sText.Replace(cc, "");
+                sText = sText.Replace(chars[i], "");
             }
             return sText;
         }
@@ -473,8 +471,7 @@ namespace VALVINOR.Forms
         /// <returns></returns>
         private DataTable GetDataTableFromDataSource()
         {
-            var dataSource = bindingSource.DataSource;
-            return GetDataTableFromDataSource(dataSource);
+            return GetDataTableFromDataSource(bindingSource.DataSource);
         }
         /// <summary>
         /// 从数据源中得到数据表
@@ -494,12 +491,12 @@ namespace VALVINOR.Forms
             // other inner source fails the cast to DataView.
             if (dataSource is BindingSource)
             {
-                var d = ((BindingSource)dataSource).DataSource;
-                if (d is DataTable)
+                var inner = ((BindingSource)dataSource).DataSource;
+                if (inner is DataTable)
                 {
-                    return (DataTable)d;
+                    return (DataTable)inner;
                 }
-                return ((DataView)d).Table;
+                return ((DataView)inner).Table;
             }
             return null;
         }
@@ -521,7 +518,7 @@ namespace VALVINOR.Forms
                     var dt = GetDataTableFromDataSource(bindingSource.DataSource);
                     if (dt == null)
                         return;
-                    var s = sourFilter;
+                    var s = sourceFilter;
                     if (!string.IsNullOrEmpty(s) && !string.IsNullOrEmpty(value))
                         s += " and ";
                     s += value;
@@ -548,15 +545,15 @@ namespace VALVINOR.Forms
             form.FormBorderStyle = FormBorderStyle.None;
             form.ShowInTaskbar = false;
             form.ControlBox = false;
-            var p = new Panel();
-            p.Dock = DockStyle.Fill;
-            p.BorderStyle = BorderStyle.FixedSingle;
+            var panel = new Panel();
+            panel.Dock = DockStyle.Fill;
+            panel.BorderStyle = BorderStyle.FixedSingle;
             // The single grid instance is moved into this popup. Creating a second popup would
             // take the grid away from the first one.
-            p.Controls.Add(dataGridView);
+            panel.Controls.Add(dataGridView);
             dataGridView.Dock = DockStyle.Fill;
             form.KeyDown += new KeyEventHandler(frm_KeyDown);
-            form.Controls.Add(p);
+            form.Controls.Add(panel);
             return form;
         }
 
@@ -569,14 +566,14 @@ namespace VALVINOR.Forms
             if (form != null)
             {
                 // Set the value in the inplace control so the user sees the initial value
-                var positin = -1;
+                var position = -1;
                 if (_editValue != null)
                 {
                     var property = DataManager.GetItemProperties().Find(ValueMember, true);
-                    positin = (DataManager.List as IBindingList).Find(property, _editValue);
+                    position = (DataManager.List as IBindingList).Find(property, _editValue);
 
                 }
-                DataManager.Position = positin;
+                DataManager.Position = position;
 
                 // Determine the desired size of the form, and its location
                 Size size = CalcPopupFormSize();
@@ -714,13 +711,13 @@ namespace VALVINOR.Forms
         /// </summary>
         public object GetFiledByValue(string filedName, object keyValue)
         {
-            int positin = -1;
+            int position = -1;
             if (keyValue == null || keyValue is DBNull)
                 return null;
             var property = DataManager.GetItemProperties().Find(ValueMember, true);
-            positin = (DataManager.List as IBindingList).Find(property, keyValue);
-            if (positin == -1) return null;
-            return (DataManager.List[positin] as DataRowView)[filedName];
+            position = (DataManager.List as IBindingList).Find(property, keyValue);
+            if (position == -1) return null;
+            return (DataManager.List[position] as DataRowView)[filedName];
         }
         #endregion 私有方法
 
@@ -753,7 +750,7 @@ namespace VALVINOR.Forms
             if (IsPopupOpen)
             {
                 e.Handled = true;
-                if (e.KeyCode == Keys.Return || (e.Control && e.KeyCode == Keys.Return))
+                if (e.KeyCode == Keys.Return)
                 {
                     ClosePopup();
                     this.Text = GetDisplayText(_editValue);
@@ -862,12 +859,11 @@ namespace VALVINOR.Forms
                 DoShowPopup();
             else
             {
-                var f = SelectForm;
                 // A SelectForm replaces the drop-down. Its value is taken only when the dialog
                 // returns OK.
-                if (f.ShowDialog(this.FindForm()) == DialogResult.OK)
+                if (SelectForm.ShowDialog(this.FindForm()) == DialogResult.OK)
                 {
-                    EditValue = f.SelectValue;
+                    EditValue = SelectForm.SelectValue;
                 }
             }
         }

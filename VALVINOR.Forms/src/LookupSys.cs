@@ -154,19 +154,19 @@ namespace VALVINOR.Forms
                 popupForm.Size = formBounds.Size;
                 popupForm.Location = formBounds.Location;
                 if (this.Parent != null && !popupForm.Visible) this.Parent.VisibleChanged += new EventHandler(this.OnParent_VisibleChanged);
-                Form form2 = base.FindForm();
+                Form ownerForm = base.FindForm();
                
-                if (form2 != null)
+                if (ownerForm != null)
                 {
                     if (!popupForm.Visible)
                     {
                         // Shown with the host form as owner so it stays above it; the host is
                         // reactivated and the box focused so keystrokes keep going to the text box.
-                        popupForm.Show(form2); //父类
+                        popupForm.Show(ownerForm); //父类
                         // Each show adds one Move handler; ClosePopup and CancelPopup remove one,
                         // so show and hide must stay paired.
-                        form2.Move += new EventHandler(frm_Move);
-                        form2.Activate();
+                        ownerForm.Move += new EventHandler(frm_Move);
+                        ownerForm.Activate();
                         this.Focus();
                     }
                 }
@@ -196,10 +196,9 @@ namespace VALVINOR.Forms
         }
         protected virtual Rectangle CalcPopupFormBounds(Size size)
         {
-            Point point = base.PointToScreen(Point.Empty);
-            Point point2 = new Point(point.X, point.Y + base.Height);
-            int x = point2.X;
-            int y = point2.Y;
+            Point location = base.PointToScreen(Point.Empty);
+            int x = location.X;
+            int y = location.Y + base.Height;
             Screen screen = Screen.FromControl(this);
             // Shifted left only when it spills past the right edge and fits the screen at all;
             // e.g. working area right 1920, x 1800, width 300 gives x 1620.
@@ -210,7 +209,7 @@ namespace VALVINOR.Forms
             if ((y + size.Height > screen.WorkingArea.Bottom) && (size.Height < screen.WorkingArea.Height))
             {
                 // Flips the popup above the text box when it would spill below the working area.
-                y = point.Y - size.Height;
+                y = location.Y - size.Height;
             }
             return new Rectangle(new Point(x, y), size);
         }
@@ -255,23 +254,23 @@ namespace VALVINOR.Forms
             string[] captions = this.DropdownDisplayCaptions.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < columns.Length; i++)
             {
-                DataGridViewTextBoxColumn new_column = new DataGridViewTextBoxColumn();
+                DataGridViewTextBoxColumn column = new DataGridViewTextBoxColumn();
                 // Column names are "col" plus the field; a caption is set only where one exists at
                 // the same position.
-                new_column.Name = "col" + columns[i];
-                new_column.DataPropertyName = columns[i];
-                if (i < captions.Length) new_column.HeaderText = captions[i];
-                dataGridView.Columns.Add(new_column);
+                column.Name = "col" + columns[i];
+                column.DataPropertyName = columns[i];
+                if (i < captions.Length) column.HeaderText = captions[i];
+                dataGridView.Columns.Add(column);
             }
             dataGridView.AutoResizeColumns();
             // 30 pixels of slack are added to the sum of auto-sized column widths, e.g. columns of
             // 80 and 120 give a 230 wide popup.
-            int w = 30;
+            int width = 30;
             for (int i = 0; i < columns.Length; i++)
             {
-                w += dataGridView.Columns[i].Width;
+                width += dataGridView.Columns[i].Width;
             }
-            this.DropDownWidth = w;
+            this.DropDownWidth = width;
         }
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public VALVINOR.BAL.IPager PageHelper
@@ -349,8 +348,8 @@ namespace VALVINOR.Forms
                         string filter = string.Format(SelectRowByIDStr, value.ToString().Replace("'", "''"));
                         // Fetches a page of one row to resolve the display text; PageHelper must
                         // be set before a non-null value is assigned.
-                        DataTable dtm = this.PageHelper.GetDataTable(filter, OrderBy, 1, 1);
-                        _selectedRow = dtm.Rows.Count > 0 ? dtm.Rows[0] : null;
+                        DataTable table = this.PageHelper.GetDataTable(filter, OrderBy, 1, 1);
+                        _selectedRow = table.Rows.Count > 0 ? table.Rows[0] : null;
                         this.SetDisplayText();
                     }
                 }
@@ -385,21 +384,20 @@ namespace VALVINOR.Forms
 
         private void SetDisplayText()
         {
-            string str = "";
+            string text = "";
             if (this._selectedRow != null)
             {
-                string[] strArray = this.DisplayMembers.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < strArray.Length; i++)
+                string[] members = this.DisplayMembers.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < members.Length; i++)
                 {
-                    string display_member = strArray[i];
                     // Parts are joined with Separator, e.g. "A01" and "Bolt" give "A01|Bolt".
-                    if (str.Length > 0) str = str + this.Separator;
-                    str = str + string.Format("{0}", this._selectedRow[display_member]);
+                    if (text.Length > 0) text = text + this.Separator;
+                    text = text + string.Format("{0}", this._selectedRow[members[i]]);
                 }
             }
             // The text shown for a row opens no popup and runs no query.
             _settingText = true;
-            base.Text = str;
+            base.Text = text;
             _settingText = false;
         }
         protected override void OnTextChanged(EventArgs e)
@@ -411,10 +409,10 @@ namespace VALVINOR.Forms
                 this._selectedRow = null;
                 this._editValue = null;
                 if (!IsPopupOpen) DoShowPopup();
-                this.UpdateSouce();
+                this.UpdateSource();
             }
         }
-        void UpdateSouce()
+        void UpdateSource()
         {
             // FilterStr is a format string whose {0} receives the typed text with quotes doubled.
             string filter = string.Format(this.FilterStr, (this.Text ?? string.Empty).Replace("'", "''"));
@@ -437,7 +435,7 @@ namespace VALVINOR.Forms
         protected override void OnEnter(EventArgs e)
         {
             DoShowPopup();
-            UpdateSouce();
+            UpdateSource();
             // The popup opens and fills before the base Enter handling runs.
             base.OnEnter(e);
         }
@@ -465,7 +463,7 @@ namespace VALVINOR.Forms
                 }
                 else if (e.KeyCode == Keys.Return)
                 {
-                    if (IsPopupOpen) ClosePopup();
+                    ClosePopup();
                 }
             }
         }
