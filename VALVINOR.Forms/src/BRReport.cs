@@ -46,9 +46,9 @@ namespace VALVINOR.Forms
         /// <summary>
         /// 显示打印格式设计
         /// </summary>
-        /// <param name="reprotName"></param>
+        /// <param name="reportName"></param>
         /// <param name="dataSource"></param>
-        public static void ShowReportSetting(string reprotName, object dataSource)
+        public static void ShowReportSetting(string reportName, object dataSource)
         {
             // Any failure here, including a stored layout that will not load, goes to the prompt
             // below. Clearing stores an empty string, which the setter then skips on the next
@@ -57,8 +57,8 @@ namespace VALVINOR.Forms
             {
                 BRReport report = new BRReport();
                 //格式非空时,设置格式.
-                if (!string.IsNullOrEmpty(VALVINOR.BAL.BRConfigEx.GetConfig(reprotName)))
-                    report.LayoutStr = VALVINOR.BAL.BRConfigEx.GetConfig(reprotName);
+                if (!string.IsNullOrEmpty(VALVINOR.BAL.BRConfigEx.GetConfig(reportName)))
+                    report.LayoutStr = VALVINOR.BAL.BRConfigEx.GetConfig(reportName);
                 report.DataSource = dataSource;
                 using RepDesignerForm frm = new RepDesignerForm();
                 frm.OpenReport(report);
@@ -67,7 +67,7 @@ namespace VALVINOR.Forms
                 if (!string.IsNullOrEmpty(frm.LayoutStr))
                 {
                     //保存编辑后的格式
-                    VALVINOR.BAL.BRConfigEx.SetConfig(reprotName, frm.LayoutStr);
+                    VALVINOR.BAL.BRConfigEx.SetConfig(reportName, frm.LayoutStr);
                 }
             }
             catch
@@ -79,7 +79,7 @@ namespace VALVINOR.Forms
                     MessageBoxIcon.Exclamation) == DialogResult.OK)
                 {
                     //清除格式
-                    VALVINOR.BAL.BRConfigEx.SetConfig(reprotName, "");
+                    VALVINOR.BAL.BRConfigEx.SetConfig(reportName, "");
                 }
             }
 

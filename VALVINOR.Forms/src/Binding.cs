@@ -117,14 +117,12 @@ namespace VALVINOR.Forms
 
         public object GetEditValue()
         {
-            object value = propInfo.GetValue(Control, null);
-            return value;
+            return propInfo.GetValue(Control, null);
         }
 
         public object GetRecValue(object record)
         {
-            object value = fieldInfo.GetValue(record);
-            return value;
+            return fieldInfo.GetValue(record);
         }
 
         /// <summary>
@@ -134,16 +132,16 @@ namespace VALVINOR.Forms
         /// </summary>
         public bool GetValueChanged(object record)
         {
-            object value_form = GetRecValue(record);
-            object value_ui = GetEditValue();
-            if (value_form is System.DBNull)
+            object recValue = GetRecValue(record);
+            object editValue = GetEditValue();
+            if (recValue is System.DBNull)
             {
-                return value_ui != null ? !string.IsNullOrEmpty(value_ui.ToString()) : false;
+                return editValue != null ? !string.IsNullOrEmpty(editValue.ToString()) : false;
             }
-            else if (value_form != null)
-                return !value_form.Equals(value_ui) && !(value_ui is string && value_form.ToString() == (string)value_ui);
+            else if (recValue != null)
+                return !recValue.Equals(editValue) && !(editValue is string && recValue.ToString() == (string)editValue);
 
-            return value_ui != null;
+            return editValue != null;
         }
     }
 }

@@ -70,59 +70,58 @@ namespace VALVINOR.Forms
             int height = rectangle.Height - 4;
             // The text area is inset 2 pixels on each side; on a 75x23 button it is 71x19 starting
             // at (2,2).
-            RectangleF rtF = new RectangleF(new PointF(x, y), new SizeF(width, height));
-            Image image = img;
+            RectangleF textRect = new RectangleF(new PointF(x, y), new SizeF(width, height));
             // The image fills the button less a 1-pixel margin, then the text is drawn on top of
             // it.
-            g.DrawImage(image, new Rectangle(1, 1, rectangle.Width - 2, rectangle.Height - 2));
+            g.DrawImage(img, new Rectangle(1, 1, rectangle.Width - 2, rectangle.Height - 2));
                 //背景
-            StringFormat sftF = new StringFormat();
-            sftF.Alignment = StringAlignment.Center;
-            sftF.LineAlignment = StringAlignment.Center;
+            StringFormat format = new StringFormat();
+            format.Alignment = StringAlignment.Center;
+            format.LineAlignment = StringAlignment.Center;
             using (Brush textBrush = new SolidBrush(GetForeColor()))
                 g.DrawString(btn.Text, btn.Font, textBrush,
-                    rtF, sftF);
-            sftF.Dispose();
+                    textRect, format);
+            format.Dispose();
 
             //绘制外边框
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             // One pixel narrower and two shorter than the button, so the border stroke stays
             // inside the drawn area.
-            Rectangle bigRec = new Rectangle(rectangle.X, rectangle.Y,
+            Rectangle bounds = new Rectangle(rectangle.X, rectangle.Y,
                 rectangle.Width - 1, rectangle.Height - 2);
-            Brush br = new SolidBrush(BorderColor);
+            Brush brush = new SolidBrush(BorderColor);
             // Hover takes priority over focus; with neither, the BorderColor property is used.
             if (mouseover && btn.Focused)
             {
-                br.Dispose();
-                br = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#C6A300"));
+                brush.Dispose();
+                brush = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#C6A300"));
             }
             else if (mouseover)
             {
-                br.Dispose();
-                br = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#C6A300"));
+                brush.Dispose();
+                brush = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#C6A300"));
             }
             else if (btn.Focused)
             {
-                br.Dispose();
-                br = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#338FCC"));
+                brush.Dispose();
+                brush = new SolidBrush(System.Drawing.ColorTranslator.FromHtml("#338FCC"));
             }
 
             // Corner radius is 2, so each corner arc spans a 4x4 box.
-            using (Pen borderPen = new Pen(br, BorderWidth))
-            using (System.Drawing.Drawing2D.GraphicsPath path = GetRoundRectangle(bigRec, 2))
+            using (Pen borderPen = new Pen(brush, BorderWidth))
+            using (System.Drawing.Drawing2D.GraphicsPath path = GetRoundRectangle(bounds, 2))
                 g.DrawPath(borderPen, path);
             //绘制虚线边框
-            bigRec = new Rectangle(bigRec.X + 2, bigRec.Y + 2,
-                bigRec.Width - 4, bigRec.Height - 4);
+            bounds = new Rectangle(bounds.X + 2, bounds.Y + 2,
+                bounds.Width - 4, bounds.Height - 4);
             Pen pen = new Pen(Color.Black, 0.5f);
             pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
             if (btn.Focused)
             {
-                g.DrawRectangle(pen, bigRec);
+                g.DrawRectangle(pen, bounds);
             }
             pen.Dispose();
-            br.Dispose();
+            brush.Dispose();
         }
 
         private Color GetBackColor()

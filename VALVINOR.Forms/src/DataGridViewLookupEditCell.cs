@@ -18,20 +18,20 @@ namespace VALVINOR.Forms
             c.EditingControlDataGridView = DataGridView;
             // The cast throws if the cell sits in a column of another type; every setting below is
             // copied from the column so the editor matches the column's configuration.
-            DataGridViewLookupEditColumn fc =(DataGridViewLookupEditColumn)OwningColumn;
-            c.DropDownWidth = fc.DropDownWidth;
-            c.DropDownHeight = fc.DropDownHeight;
-            c.DropdownDisplayFields = fc.DropdownDisplayFields;
-            c.DropdownDisplayCaptions = fc.DropdownDisplayCaptions;
-            c.DropdownColumnWidths = fc.DropdownColumnWidths;
-            c.ValueMember = fc.ValueMember;
-            c.DisplayMembers = fc.DisplayMembers;
-            c.Separator = fc.Separator;
-            c.FilterColumns = fc.FilterColumns;
+            DataGridViewLookupEditColumn column =(DataGridViewLookupEditColumn)OwningColumn;
+            c.DropDownWidth = column.DropDownWidth;
+            c.DropDownHeight = column.DropDownHeight;
+            c.DropdownDisplayFields = column.DropdownDisplayFields;
+            c.DropdownDisplayCaptions = column.DropdownDisplayCaptions;
+            c.DropdownColumnWidths = column.DropdownColumnWidths;
+            c.ValueMember = column.ValueMember;
+            c.DisplayMembers = column.DisplayMembers;
+            c.Separator = column.Separator;
+            c.FilterColumns = column.FilterColumns;
             // DataSource is copied after the member and filter settings, so the control has those
             // settings when it receives its data source.
-            c.DataSource = fc.DataSource;
-            c.SelectForm = fc.SelectForm;
+            c.DataSource = column.DataSource;
+            c.SelectForm = column.SelectForm;
             // The initial value is applied last, so the display-text lookup it triggers sees every
             // setting above.
             c.EditValue=GetValue(rowIndex);
@@ -77,21 +77,20 @@ namespace VALVINOR.Forms
             // paint, so the shown text is derived the same way as while editing; each call can hit
             // the data source.
             using DataGridViewLookupEditControl c = new DataGridViewLookupEditControl();
-            DataGridViewLookupEditColumn fc = (DataGridViewLookupEditColumn)OwningColumn;
-            c.DropDownWidth = fc.DropDownWidth;
-            c.DropDownHeight = fc.DropDownHeight;
-            c.DropdownDisplayFields = fc.DropdownDisplayFields;
-            c.DropdownDisplayCaptions = fc.DropdownDisplayCaptions;
-            c.DropdownColumnWidths = fc.DropdownColumnWidths;
-            c.ValueMember = fc.ValueMember;
-            c.DisplayMembers = fc.DisplayMembers;
-            c.Separator = fc.Separator;
-            c.FilterColumns = fc.FilterColumns;
-            c.DataSource = fc.DataSource;
-            c.SelectForm = fc.SelectForm;
+            DataGridViewLookupEditColumn column = (DataGridViewLookupEditColumn)OwningColumn;
+            c.DropDownWidth = column.DropDownWidth;
+            c.DropDownHeight = column.DropDownHeight;
+            c.DropdownDisplayFields = column.DropdownDisplayFields;
+            c.DropdownDisplayCaptions = column.DropdownDisplayCaptions;
+            c.DropdownColumnWidths = column.DropdownColumnWidths;
+            c.ValueMember = column.ValueMember;
+            c.DisplayMembers = column.DisplayMembers;
+            c.Separator = column.Separator;
+            c.FilterColumns = column.FilterColumns;
+            c.DataSource = column.DataSource;
+            c.SelectForm = column.SelectForm;
 
-            string s = c.GetDisplayText(value);
-            return s;
+            return c.GetDisplayText(value);
         }
         //设置实际值  
         public override object ParseFormattedValue(object formattedValue, 
@@ -104,9 +103,7 @@ namespace VALVINOR.Forms
             if (formattedValue == null)
                 return null;
 
-            DataGridViewLookupEditControl c =this.EditingLookupEditControl;
-
-            return c.EditValue;            
+            return this.EditingLookupEditControl.EditValue;            
         }
     }
 }

@@ -246,9 +246,7 @@ namespace VALVINOR.Forms
             // fields, captions and widths copied above.
             ctl.DataSource = DataSource;
 
-            var result = ctl.GetFiledByValue(filedName, keyValue);
-
-            return result;
+            return ctl.GetFiledByValue(filedName, keyValue);
         }
         /// <summary>
         /// DataGridView clones the column for templates and copying. Each setting is copied here so

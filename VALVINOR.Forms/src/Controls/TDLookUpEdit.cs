@@ -61,12 +61,12 @@ namespace VALVINOR.Forms.Controls
         public DataRow GetCurrentRow()
         {
             
-            DataTable ds= this.Properties.DataSource as DataTable;
-            if (ds == null) return null;
+            DataTable table= this.Properties.DataSource as DataTable;
+            if (table == null) return null;
             // Works only when DataSource is a DataTable; the value is placed in quotes, its own
             // quotes doubled.
-            DataRow[] rs = ds.Select(this.Properties.ValueMember+"='"+string.Format("{0}", this.EditValue).Replace("'", "''")+"'");
-            if (rs.Length > 0) return rs[0];
+            DataRow[] rows = table.Select(this.Properties.ValueMember+"='"+string.Format("{0}", this.EditValue).Replace("'", "''")+"'");
+            if (rows.Length > 0) return rows[0];
             return null;
         }
         protected override void OnPopupClosed(DevExpress.XtraEditors.PopupCloseMode closeMode)
@@ -126,10 +126,9 @@ namespace VALVINOR.Forms.Controls
         /// <param name="e"></param>
         void TDRepositoryItemLookUpEdit_CustomDisplayText(object sender, CustomDisplayTextEventArgs e)
         {
-            DataRowView v = GetDataSourceRowByKeyValue(e.Value) as DataRowView;
+            DataRowView row = GetDataSourceRowByKeyValue(e.Value) as DataRowView;
             // Shows FormatMember of the matching row, or an empty string when no row matches.
-            string s = string.Format("{0}", v != null ? v[this.FormatMember] : "");
-            e.DisplayText = s;
+            e.DisplayText = string.Format("{0}", row != null ? row[this.FormatMember] : "");
         }
         public string FilterMembers
         {
@@ -162,10 +161,10 @@ namespace VALVINOR.Forms.Controls
         /// <returns></returns>
         public DataRow GetCurrentRow()
         {
-            DataTable ds = this.DataSource as DataTable;
-            if (ds == null) return null;
-            DataRow[] rs = ds.Select(this.ValueMember+"='"+string.Format("{0}", ((DevExpress.XtraEditors.BaseEdit)OwnerEdit).EditValue).Replace("'", "''")+"'");
-            if (rs.Length > 0) return rs[0];
+            DataTable table = this.DataSource as DataTable;
+            if (table == null) return null;
+            DataRow[] rows = table.Select(this.ValueMember+"='"+string.Format("{0}", OwnerEdit.EditValue).Replace("'", "''")+"'");
+            if (rows.Length > 0) return rows[0];
             return null;
         }
         /// <summary>
@@ -209,20 +208,19 @@ namespace VALVINOR.Forms.Controls
             string val = "%" + base.FilterPrefix + "%";
             if (FilterField.Contains(","))
             {
-                ArrayList glist = new ArrayList();
-                string[] list = FilterField.Split(',');
-                foreach (var s in list)
+                ArrayList operators = new ArrayList();
+                string[] fields = FilterField.Split(',');
+                foreach (var field in fields)
                 {
-                    glist.Add(new BinaryOperator(s, val, BinaryOperatorType.Like));
+                    operators.Add(new BinaryOperator(field, val, BinaryOperatorType.Like));
                 }
                 // One Like per listed field joined by Or, so a row matches if any field contains
                 // the text.
-                return new GroupOperator(GroupOperatorType.Or, (CriteriaOperator[])glist.ToArray(typeof(CriteriaOperator))).ToString();
+                return new GroupOperator(GroupOperatorType.Or, (CriteriaOperator[])operators.ToArray(typeof(CriteriaOperator))).ToString();
             }
             else
             {
-                BinaryOperator binary = new BinaryOperator(FilterField, val, BinaryOperatorType.Like);
-                return binary.ToString();
+                return new BinaryOperator(FilterField, val, BinaryOperatorType.Like).ToString();
             }
         }
       
