@@ -19,7 +19,7 @@ public  class PageControlHelper
     private bool enabled;
     private System.Collections.IEnumerable values;
     public int Pad = 1;
-    public int Marin = 5;
+    public int Margin = 5;
     public int Page = 0; // 页码
     private List<int> listIndex = new List<int>();
     private Control lastBtn = null;
@@ -66,13 +66,13 @@ public  class PageControlHelper
     public void LoadControl()
     {
         int startIndex = GetStartIndex();// 坐标开始的按钮
-        int X = Marin;// 第一个按钮的坐标
-        int Y = Marin;
+        int X = Margin;// 第一个按钮的坐标
+        int Y = Margin;
         Parent.Controls.Clear();
         // Slots per row: each button takes Width + Pad and the last needs no trailing Pad, hence
-        // the + Pad. E.g. width 300, Marin 5, Pad 1, buttons 58 wide gives (300 - 5 + 1) / 59 = 5.
-        int perRow = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
-        int perColumn = (Parent.Height - Marin + Pad) / (BtnSize.Height + Pad); // 一列显示多少个按钮
+        // the + Pad. E.g. width 300, Margin 5, Pad 1, buttons 58 wide gives (300 - 5 + 1) / 59 = 5.
+        int perRow = (Parent.Width - Margin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
+        int perColumn = (Parent.Height - Margin + Pad) / (BtnSize.Height + Pad); // 一列显示多少个按钮
         Panel panel = new Panel();
         panel.Dock = DockStyle.Fill;
         
@@ -128,7 +128,7 @@ public  class PageControlHelper
                     Y += (BtnSize.Height + Pad);
                     if (Y + BtnSize.Height > Parent.Height)
                     {
-                        Y = Marin;
+                        Y = Margin;
                         X += (BtnSize.Width + Pad);
                         if (X + BtnSize.Width > Parent.Width)
                         {
@@ -141,7 +141,7 @@ public  class PageControlHelper
                     X += (BtnSize.Width + Pad);
                     if (X + BtnSize.Width > Parent.Width)
                     {
-                        X = Marin;
+                        X = Margin;
                         Y += (BtnSize.Height + Pad);
                         if (Y + BtnSize.Height > Parent.Height)
                         {
@@ -168,7 +168,7 @@ public  class PageControlHelper
                 }
                 else if (lastBtn.Left + lastBtn.Width + Pad + btnNext.Width <= Parent.Width)
                 { // 需要换行才可以
-                    btnNext.Location = new Point(lastBtn.Left + lastBtn.Width + Pad, Marin);
+                    btnNext.Location = new Point(lastBtn.Left + lastBtn.Width + Pad, Margin);
                 }
                 else
                 { // 都不行就 替换最后一个
@@ -185,7 +185,7 @@ public  class PageControlHelper
                 }
                 else if (lastBtn.Top + lastBtn.Height + Pad + btnNext.Height <= Parent.Height)
                 { // 需要换行才可以
-                    btnNext.Location = new Point(Marin, lastBtn.Top + lastBtn.Height + Pad);
+                    btnNext.Location = new Point(Margin, lastBtn.Top + lastBtn.Height + Pad);
                 }
                 else
                 { // 都不行就 替换最后一个
@@ -214,10 +214,10 @@ public  class PageControlHelper
     public void AdjustHeight()
     {
         // Applies only when no next button was needed; the height becomes the last control's
-        // bottom plus Marin.
+        // bottom plus Margin.
         if (lastBtn != null && btnNext == null)
         {
-            Parent.Height = lastBtn.Top + lastBtn.Height + Marin;
+            Parent.Height = lastBtn.Top + lastBtn.Height + Margin;
         }
     }
     /// <summary>
@@ -242,7 +242,7 @@ public  class PageControlHelper
             btn = OnCreatePrePage(null);
         if (btn == null)
         {
-            int perRow = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
+            int perRow = (Parent.Width - Margin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
             btn = new PageImgButton(perRow > 1 ? Resources.arrow_left : Resources.arrow_up);
             btn.Size = BtnSize;
             
@@ -273,7 +273,7 @@ public  class PageControlHelper
             btn = OnCreateNextPage(null);
         if (btn == null)
         {
-            int perRow = (Parent.Width - Marin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
+            int perRow = (Parent.Width - Margin + Pad) / (BtnSize.Width + Pad); // 一行显示多少个按钮
             btn = new PageImgButton(perRow > 1 ? Resources.arrow_right : Resources.arrow_down);
             btn.Size = BtnSize;
             
