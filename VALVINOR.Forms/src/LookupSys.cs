@@ -395,10 +395,12 @@ namespace VALVINOR.Forms
                     text = text + string.Format("{0}", this._selectedRow[members[i]]);
                 }
             }
-            // The text shown for a row opens no popup and runs no query.
+            // The text shown for a row opens no popup and runs no query; the caret goes to its end,
+            // so a key typed next is added to the text instead of replacing it.
             _settingText = true;
             base.Text = text;
             _settingText = false;
+            base.SelectionStart = base.Text.Length;
         }
         protected override void OnTextChanged(EventArgs e)
         {

@@ -109,6 +109,9 @@ public class ControlTests
             Assert.False(edit.IsPopupOpen);
             Assert.Equal("C07|梨7", edit.Text);
             Assert.Equal("梨7", edit.SelectedRow["Name"]);
+            Assert.True(edit.Focused);
+            Ui.Type(edit, "xy"); // the first key opens the list, the second is added after it
+            Assert.Equal("C07|梨7xy", edit.Text);
         }
     }
 

@@ -37,6 +37,18 @@ public static class Ui
         Pump();
     }
 
+    /// <summary>Types the characters as the control receives them from the keyboard: End, then one WM_CHAR each.</summary>
+    public static void Type(Control c, string text)
+    {
+        MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+        wndProc.Invoke(c, new object[] { Message.Create(c.Handle, 0x100, (IntPtr)Keys.End, IntPtr.Zero) });
+        foreach (char ch in text)
+        {
+            wndProc.Invoke(c, new object[] { Message.Create(c.Handle, 0x102, (IntPtr)ch, IntPtr.Zero) });
+            Pump();
+        }
+    }
+
     public static void Pump()
     {
         for (int i = 0; i < 5; i++)
